@@ -1,0 +1,21 @@
+using Dorvinex;
+using System;
+
+namespace BelviVex {
+    /// <summary>
+    /// Base for this layer's errors. The bool says whether the error is logged, and the overloads
+    /// without it pass false.
+    /// </summary>
+    public class BelviVexException : AldatorException {
+        public BelviVexException() {}
+        /// <summary>
+        /// Casts pick the base constructor where the source is null.
+        /// </summary>
+        public BelviVexException(string message) : base(message, (Exception)null, false) {}
+        public BelviVexException(string message, bool log) : base(message, (Exception)null, log) {}
+        public BelviVexException(string message, Exception innerException) : base((object)null, message, innerException, false) {}
+        public BelviVexException(string message, Exception innerException, bool log) : base((object)null, message, innerException, log) {}
+        public BelviVexException(object source, string message, Exception innerException) : base(source, message, innerException, false) {}
+        public BelviVexException(object source, string message, Exception innerException, bool log) : base(source, message, innerException, log) {}
+    }
+}
