@@ -32,7 +32,7 @@ namespace Dorvinex
 			_NameID = _FormList.Add(Name);
 			// The key from _FormList.Add is what separates stored settings for forms that share
 			// the same Name.
-			_Config = new AldatorFormConfig(_NameID);
+			_Config = new DecaFormConfig(_NameID);
 
 			// This first try is to recover stored settings, and the catch fills in the 
 			// current values so they are written for future sessions.
@@ -93,7 +93,7 @@ namespace Dorvinex
 		#region Data Members
 		private static readonly FormList _FormList = new FormList();
 
-		private AldatorFormConfig _Config;
+		private DecaFormConfig _Config;
 		private string _NameID;
 
 		private FormWindowState _PreviousWindowState;

@@ -33,7 +33,7 @@ namespace Dorvinex
 
 		public static readonly string DataLocation;
 		public static readonly DecaLog Log;
-		protected static DecaForm _Form;
+		protected static AldatorForm _Form;
 
 		public static bool FirstTime { get; set; }
 
