@@ -629,6 +629,12 @@ namespace RDLC
         }
 
         public RDLPadding Padding;
+
+        protected override void WriteDetails(XmlTextWriter writer)
+        {
+            if (this.Padding != null)
+                this.Padding.Write(writer);
+        }
     }
 
     class SubreportStyle : RDLStyle
@@ -636,6 +642,10 @@ namespace RDLC
         public SubreportStyle(
             RDLBorderColor borderColor, RDLBorderStyle borderStyle, RDLBorderWidth borderWidth)
             : base(borderColor, borderStyle, borderWidth)
+        {
+        }
+
+        protected override void WriteDetails(XmlTextWriter writer)
         {
         }
     }
@@ -650,6 +660,15 @@ namespace RDLC
 
         public RDLColor BackgroundColor;
         public RDLImage BackgroundImage;
+
+        protected override void WriteDetails(XmlTextWriter writer)
+        {
+            writer.WriteElementString("BackgroundColor",
+                this.BackgroundColor.ToString());
+
+            if (this.BackgroundImage != null)
+                this.BackgroundImage.Write(writer);
+        }
     }
 
     /// <summary>
@@ -665,6 +684,15 @@ namespace RDLC
 
         public RDLColor BackgroundColor;
         public RDLImage BackgroundImage;
+
+        protected override void WriteDetails(XmlTextWriter writer)
+        {
+            writer.WriteElementString("BackgroundColor",
+                this.BackgroundColor.ToString());
+
+            if (this.BackgroundImage != null)
+                this.BackgroundImage.Write(writer);
+        }
     }
 
     class ChartStyle : RDLStyle
@@ -678,6 +706,18 @@ namespace RDLC
         public RDLColor BackgroundColor;
         public RDLBackgroundGradient BackgroundGradient;
         public RDLColor BackgroundGradientEndColor;
+
+        protected override void WriteDetails(XmlTextWriter writer)
+        {
+            writer.WriteElementString("BackgroundColor",
+                this.BackgroundColor.ToString());
+
+            writer.WriteElementString("BackgroundGradientType",
+                this.BackgroundGradient.ToString());
+
+            writer.WriteElementString("BackgroundGradientEndColor",
+                this.BackgroundGradientEndColor.ToString());
+        }
     }
 
     class SubtotalStyle : RDLStyle
@@ -727,6 +767,58 @@ namespace RDLC
         public RDLDirection Direction;
         public RDLUnicodeBiDi UnicodeBiDi;
         public RDLWritingMode WritingMode;
+
+        protected override void WriteDetails(XmlTextWriter writer)
+        {
+            writer.WriteElementString("BackgroundColor",
+                this.BackgroundColor.ToString());
+
+            if (this.BackgroundImage != null)
+                this.BackgroundImage.Write(writer);
+
+            writer.WriteElementString("FontStyle",
+                this.FontStyle.ToString());
+
+            writer.WriteElementString("FontFamily",
+                this.FontFamily.ToString());
+
+            writer.WriteElementString("FontSize",
+                this.FontSize + "pt");
+
+            writer.WriteElementString("FontWeight",
+                this.FontWeight.ToString());
+
+            if (this.Format != null)
+                writer.WriteElementString("Format",
+                    this.Format);
+
+            writer.WriteElementString("TextDecoration",
+                this.TextDecoration.ToString());
+
+            writer.WriteElementString("TextAlign",
+                this.TextAligh.ToString());
+
+            writer.WriteElementString("VerticalAlign",
+                this.VerticalAlign.ToString());
+
+            writer.WriteElementString("Color",
+                this.Color.ToString());
+
+            writer.WriteElementString("LineHeight",
+                this.LineHeight.ToString());
+
+            writer.WriteElementString("CanSort",
+                this.CanSort.ToString());
+
+            writer.WriteElementString("Direction",
+                this.Direction.ToString());
+
+            writer.WriteElementString("UnicodeBiDi",
+                this.UnicodeBiDi.ToString());
+
+            writer.WriteElementString("WritingMode",
+                this.WritingMode.ToString());
+        }
 
         /// <summary>
         /// Subtotal text starts at 10 points when no valid size is ever assigned.

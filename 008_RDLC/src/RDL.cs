@@ -109,6 +109,25 @@ namespace RDLC
         protected abstract void WriteDetails(XmlTextWriter writer);
     }
 
+    /// <summary>
+    /// The report items of a body, rectangle, cell or page section. Nothing is written when empty.
+    /// </summary>
+    public class RDLReportItems : List<ReportItem>
+    {
+        public void Write(XmlTextWriter writer)
+        {
+            if (Count != 0)
+            {
+                writer.WriteStartElement("ReportItems");
+                foreach (ReportItem item in this)
+                {
+                    item.Write(writer);
+                }
+                writer.WriteEndElement();
+            }
+        }
+    }
+
     public class RDLTable : ReportItem
     {
         public string DataSetName;
