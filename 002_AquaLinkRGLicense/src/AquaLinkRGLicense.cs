@@ -108,7 +108,7 @@ namespace AquaLinkRG.License
 			}
 			catch (Exception ex)
 			{
-				throw new AldatorException(this, "The license key provided is invalid", ex, true);
+				throw new DecaException(this, "The license key provided is invalid", ex, true);
 			}
 		}
 

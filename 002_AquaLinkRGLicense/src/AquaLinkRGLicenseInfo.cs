@@ -30,7 +30,7 @@ namespace AquaLinkRG.License
 
         /// <summary>
         /// Missing values are created with defaults: a 60-day trial ending 60 days from today,
-        /// today as last launch, and a count of zero.
+        /// no launch yet (so the first start counts as a launch day), and a count of zero.
         /// </summary>
         public static AquaLinkRGLicenseInfo Load()
 		{
@@ -47,7 +47,7 @@ namespace AquaLinkRG.License
 				val = regKey.GetOrCreateValue(_EndOfTrialName, (DateTime.Today + ret.TrialLength).ToString().ToBase64());
 				ret.EndOfTrial = DateTime.Parse(val.ToString().FromBase64());
 
-				val = regKey.GetOrCreateValue(_LastLaunchDateName, DateTime.Today.ToString().ToBase64());
+				val = regKey.GetOrCreateValue(_LastLaunchDateName, DateTime.MinValue.ToString().ToBase64());
 				ret.LastLaunchDate = DateTime.Parse(val.ToString().FromBase64());
 
 				val = regKey.GetOrCreateValue(_LaunchDayCountName, (0).ToString().ToBase64());
