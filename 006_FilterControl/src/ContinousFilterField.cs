@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Dorvinex.Forms;
 
 namespace FilterControl
 {
@@ -185,7 +184,7 @@ namespace FilterControl
             ParsedExpression parsedExpression = ParseExpression(expression);
 
             filter.FieldCB.SelectedIndex = filter.FieldCB.FindString(DisplayName);
-            filter.ConstraintCB.SelectedIndex = filter.ConstraintCB.FindString(parsedExpression.Constraint);
+            filter.ConstraintCB.SelectedIndex = filter.ConstraintCB.FindStringExact(parsedExpression.Constraint);
             // DateTime.Parse uses the current culture, so a stored "2/11/1043" reads as February
             // 11 or November 2 depending on the machine.
             filter.ValueDT.Value = DateTime.Parse(parsedExpression.Value);

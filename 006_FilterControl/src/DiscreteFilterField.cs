@@ -6,7 +6,12 @@ namespace FilterControl
 {
     public class DiscreteFilterField : FilterField
     {
-        public DiscreteFilterField(string displayName, string dataName) : base(displayName, dataName) { }
+        /// <summary>
+        /// The values the drop-down offers: plain strings, or a DataTable or DataView whose DataName column holds them.
+        /// </summary>
+        private readonly object _Values;
+
+        public DiscreteFilterField(string displayName, string dataName, object values) : base(displayName, dataName) { _Values = values; }
 
         internal override void FillFilter(Filter filter)
         {
@@ -17,6 +22,9 @@ namespace FilterControl
             filter.ValueDec.Visible = false;
 
             filter.ConstraintCB.DataSource = ComboBoxConstraints;
+            // For plain strings the display member does not bind and the ComboBox leaves it empty.
+            filter.ValueCB.DataSource = _Values;
+            filter.ValueCB.DisplayMember = DataName;
         }
 
 

@@ -220,7 +220,7 @@ namespace FilterControl
                 filterList[filterNum][1] = _Filters[filterNum].ConstraintCB.Text;
 
                 // The value comes from the first visible editor in the order text, list, date,
-                // decimal. A row showing only ValueUD leaves slot 2 null.
+                // decimal, up-down.
                 if (_Filters[filterNum].ValueTxt.Visible)
                 { filterList[filterNum][2] = _Filters[filterNum].ValueTxt.Text; }
                 else if (_Filters[filterNum].ValueCB.Visible)
@@ -229,6 +229,8 @@ namespace FilterControl
                 { filterList[filterNum][2] = _Filters[filterNum].ValueDT.Text; }
                 else if (_Filters[filterNum].ValueDec.Visible)
                 { filterList[filterNum][2] = _Filters[filterNum].ValueDec.Text; }
+                else if (_Filters[filterNum].ValueUD.Visible)
+                { filterList[filterNum][2] = _Filters[filterNum].ValueUD.Text; }
             }
             return filterList;
         }
