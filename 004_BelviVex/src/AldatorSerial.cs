@@ -94,6 +94,15 @@ namespace BelviVex
             SerialEvents.HandleEvents(result);
             return result;
         }
+
+        /// <summary>
+        /// An empty input buffer gives an empty string at once, as on .NET; Mono's SerialPort
+        /// would wait the read timeout for data and then throw.
+        /// </summary>
+        public string ReadExisting()
+        {
+            return BytesToRead > 0 ? base.ReadExisting() : string.Empty;
+        }
         
 
         #endregion

@@ -6,9 +6,9 @@ using System.Runtime.CompilerServices;
 
 namespace BelviVex
 {
-    public class AquaComm : AldatorComm
+    public abstract class AquaComm : DecaComm
     {
-        public AquaComm(string portName, Dorvinex.AldatorLog log)
+        public AquaComm(string portName, Dorvinex.DecaLog log)
             : base(portName, log)
         {
         }
@@ -88,12 +88,12 @@ namespace BelviVex
 
         public long GetLang()
         {
-            return SendCommandGetInt("get - lang", true);
+            return SendCommandGetInt("get -lang", true);
         }
 
         public void SetLang(int lang)
         {
-            SendStandardCommand("set -lang" + lang, true);
+            SendStandardCommand("set -lang " + lang, true);
         }
 
         public long GetContr()
@@ -282,17 +282,17 @@ namespace BelviVex
                     SendCommand(command, false);
 
                     // Change timeout, saving off old timeout value for later
-                    int oldTimeout = _AldatorSerial.ReadTimeout;
+                    int oldTimeout = _DecaSerial.ReadTimeout;
                     try
                     {
-                        _AldatorSerial.ReadTimeout = 60000;
+                        _DecaSerial.ReadTimeout = 60000;
 
                         // Get response
                         GetStandardResponse();
                     }
                     finally
                     {
-                        _AldatorSerial.ReadTimeout = oldTimeout;
+                        _DecaSerial.ReadTimeout = oldTimeout;
                     }
                     
                     break;// Exit the for loop
@@ -385,7 +385,7 @@ namespace BelviVex
         [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Connect(string portName)
         {
-            _AldatorSerial.PortName = portName;
+            _DecaSerial.PortName = portName;
             Connect();
         }
     }

@@ -15,7 +15,7 @@ namespace BelviVex
     /// </summary>
     public class AquaLabComm : AquaComm
     {
-        public AquaLabComm(string portName, Dorvinex.AldatorLog log)
+        public AquaLabComm(string portName, Dorvinex.DecaLog log)
             : base(portName, log)
         {
         }
@@ -32,12 +32,12 @@ namespace BelviVex
                     return;
 
                 // Open the COM port
-                _AldatorSerial.Open();
+                _DecaSerial.Open();
 
                 // Wait for the initial prompt
                 try
                 {
-                    _AldatorSerial.ReadTo(">");
+                    _DecaSerial.ReadTo(">");
                 }
                 catch
                 {
@@ -62,13 +62,13 @@ namespace BelviVex
                 for (int i = 0; i < bauds.Length; i++)
                 {
                     // Change the serial port to the desired baud
-                    _AldatorSerial.BaudRate = bauds[i];
+                    _DecaSerial.BaudRate = bauds[i];
 
                     // Try the connect
                     try
                     {
-                        _AldatorSerial.WriteLine("");
-                        _AldatorSerial.ReadTo(">");
+                        _DecaSerial.WriteLine("");
+                        _DecaSerial.ReadTo(">");
 
                         // If reached this far, a response from the device was recorded
                         foundPrompt = true;
@@ -131,10 +131,10 @@ namespace BelviVex
             try
             {
                 // Must be closed to set portName
-                if (_AldatorSerial.IsOpen)
-                    _AldatorSerial.Close();
+                if (_DecaSerial.IsOpen)
+                    _DecaSerial.Close();
 
-                _AldatorSerial.PortName = portName;
+                _DecaSerial.PortName = portName;
                 Connect();
             }
             catch (RetryFailedException)
@@ -348,7 +348,7 @@ namespace BelviVex
         public void SetTolerance(float tolerance)
         {
             if (RangeChecker.InRange(tolerance, 0.5f, 4.0f))
-                SendStandardCommand("set -tolerance" + tolerance, true);
+                SendStandardCommand("set -tolerance " + tolerance, true);
         }
 
         public float GetTempDt()
@@ -817,7 +817,7 @@ namespace BelviVex
             {
                 DLPModel model = (DLPModel)equation;
                 coefs = new float[4];
-                type = 0;
+                type = 2;
                 coefs[0] = Convert.ToSingle(model.B0);
                 coefs[1] = Convert.ToSingle(model.B1);
                 coefs[2] = Convert.ToSingle(model.B2);
@@ -827,10 +827,10 @@ namespace BelviVex
             {
                 GABModel model = (GABModel)equation;
                 coefs = new float[3];
-                type = 2;
+                type = 0;
                 coefs[0] = Convert.ToSingle(model.C1);
-                coefs[1] = Convert.ToSingle(model.K);
-                coefs[2] = Convert.ToSingle(model.Mo);
+                coefs[1] = Convert.ToSingle(model.Mo);
+                coefs[2] = Convert.ToSingle(model.K);
             }
             else
             {
@@ -840,7 +840,7 @@ namespace BelviVex
                 coefs[0] = Convert.ToSingle(model.C);
                 coefs[1] = Convert.ToSingle(model.Mo);
             }
-            SetEquation(index, equation.Name, type, Convert.ToUInt32(Dorvinex.AldatorTime.GetAldatorTime(equation.Created)),
+            SetEquation(index, equation.Name, type, Convert.ToUInt32(Dorvinex.DecaTime.GetAldatorTime(equation.Created)),
                 Convert.ToSingle(equation.Temperature), coefs);
         }
 
@@ -916,7 +916,7 @@ namespace BelviVex
             }
 
             result.Name = AquaLabString.ConvertStringForUnicode(parms[0]);
-            result.Created = Dorvinex.AldatorTime.GetDotNetTime(uint.Parse(parms[2]));
+            result.Created = Dorvinex.DecaTime.GetDotNetTime(uint.Parse(parms[2]));
             result.Temperature = double.Parse(parms[3]);
 
             return result;

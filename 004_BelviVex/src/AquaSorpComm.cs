@@ -224,8 +224,6 @@ namespace BelviVex
 
                 //try different baud rates
                 int[] baudRates = { 9600, 115200, 57600, 38400, 19200, 9600 };
-                // Every rate is tried with no early exit, so the port ends at the last entry,
-                // 9600, regardless of which rate answered first.
                 foreach (int baud in baudRates)
                 {
                     _DecaSerial.BaudRate = baud;
@@ -233,6 +231,7 @@ namespace BelviVex
                     {
                         _DecaSerial.WriteLine("");
                         _DecaSerial.ReadTo(">");
+                        break;
                     }
                     catch (Exception)
                     {
@@ -428,9 +427,7 @@ namespace BelviVex
             // fewer than two words throws IndexOutOfRangeException at words[1].
             Double.TryParse(words[0], out temperature.Target);
 
-            // Boolean.TryParse accepts only "True" or "False" text, so a numeric "1" or "0" reply
-            // leaves this false.
-            Boolean.TryParse(words[1], out temperature.MaintainTemp);
+            temperature.MaintainTemp = words[1] == "1";
 
             return temperature;
         }
@@ -1071,7 +1068,7 @@ namespace BelviVex
             
             Record record = new Record();
 
-            // Each TryParse leaves 0 or false in the field on a bad value instead of throwing.
+            // Each TryParse leaves 0 in the field on a bad value instead of throwing.
             UInt32.TryParse(words[0], out record.DecaSeconds);
             
             Double.TryParse(words[1], out record.Aw);
@@ -1080,8 +1077,7 @@ namespace BelviVex
             
             Double.TryParse(words[3], out record.FlowRate);
             
-            // Boolean.TryParse does not accept "0" or "1", so a numeric column leaves this false.
-            Boolean.TryParse(words[4], out record.IsAdsorption);
+            record.IsAdsorption = words[4] == "1";
             
             uint flags;
             UInt32.TryParse(words[5], out flags);

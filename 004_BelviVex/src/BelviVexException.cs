@@ -6,7 +6,7 @@ namespace BelviVex {
     /// Base for this layer's errors. The bool says whether the error is logged, and the overloads
     /// without it pass false.
     /// </summary>
-    public class BelviVexException : AldatorException {
+    public class BelviVexException : DecaException {
         public BelviVexException() {}
         /// <summary>
         /// Casts pick the base constructor where the source is null.

@@ -71,18 +71,18 @@ namespace BelviVex
 
         #region Instance Variables
 
-        protected DecaSerial _DecaSerial;
+        protected AldatorSerial _DecaSerial;
         protected DecaLog _Log;
-        private DecaCommLog _CommLog;
+        private AldatorCommLog _CommLog;
 
         #endregion
 
         #region Public Properties
 
         /// <summary>
-        /// The DecaCommLog file... !!!!!!!!
+        /// The AldatorCommLog file... !!!!!!!!
         /// </summary>
-        public DecaCommLog CommLog
+        public AldatorCommLog CommLog
         {
             get
             {
@@ -163,7 +163,7 @@ namespace BelviVex
         {
             try
             {
-                _DecaSerial = new DecaSerial(portName);
+                _DecaSerial = new AldatorSerial(portName);
                 _Log = log;
                 // Runs before any event subscriber could exist, so no event fires here. The port
                 // is closed until a subclass connects.
@@ -304,10 +304,9 @@ namespace BelviVex
 
         public bool IsFirmwareGood(bool init)
         {
-            // The flag reads inverted: init == true sends plain "post", and false adds "-init".
             // Returns true only for "Code Good!". "Code Corrupt!" gives false, and any other reply
             // throws.
-            string command = (init) ? "post" : "post -init";
+            string command = (init) ? "post -init" : "post";
             return SendCommandCheckResponse(command, true, "Code Good!", "Code Corrupt!") == 0;
         }
         #endregion
@@ -338,17 +337,16 @@ namespace BelviVex
         /// <exception cref="LostConnectionException"></exception>
         public virtual DateTime GetTime()
         {
-            // The reply goes through StringToDateTime, which ignores its input, so this always
-            // returns default(DateTime) after a successful exchange.
             return StringToDateTime(SendCommandGetLine("get -t", false));
         }
 
         /// <summary>
-        /// Converts a time string from the device into a DateTime.  Currently returns the default DateTime.
+        /// Converts a time string from the device, in the H:M:S form SetTime sends, into a DateTime
+        /// on the current date.
         /// </summary>
         public DateTime StringToDateTime(string dateTimeStr)
         {
-            return default(DateTime);
+            return DateTime.ParseExact(dateTimeStr, "H:m:s", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         #endregion
@@ -450,7 +448,7 @@ namespace BelviVex
                     try
                     {
                         if (m.Success == false || m.Groups.Count < 5)
-                            throw new UnexpectedResponse(this, "get -ver", response);
+                            throw new UnexpectedResponse(this, "get -ver", response, null);
                         version.Type = m.Groups[1].Value;
                         version.Major = Int32.Parse(m.Groups[2].Value);
                         version.Minor10 = Int32.Parse(m.Groups[3].Value);
@@ -462,7 +460,7 @@ namespace BelviVex
                     }
                     catch (Exception)
                     {
-                        throw new UnexpectedResponse(this, "get -ver", response);
+                        throw new UnexpectedResponse(this, "get -ver", response, null);
                     }
                     break; // success!
                 }
@@ -575,7 +573,7 @@ namespace BelviVex
 
                     // check for "OK"
                     if (response.Contains("OK") == false)
-                        throw new UnexpectedResponse(this, command, response);
+                        throw new UnexpectedResponse(this, command, response, null);
 
                     // An enum value outside the listed cases leaves the local rate unchanged, even
                     // though the device may already have switched.

@@ -12,10 +12,10 @@ namespace BelviVex {
             return _SDI12;
         }
 
-        public EM50Comm(string portName, AldatorLog log, int numPorts, bool hasRadio)
+        public EM50Comm(string portName, DecaLog log, int numPorts, bool hasRadio)
             : base(portName, log, numPorts, hasRadio) {
             // Shares the same serial port object as this connection.
-            _SDI12 = new SDI12Comm(_AldatorSerial, log, numPorts);
+            _SDI12 = new SDI12Comm(_DecaSerial, log, numPorts);
         }
     }
 }

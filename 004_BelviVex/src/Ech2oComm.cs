@@ -324,7 +324,7 @@ namespace BelviVex
                     {
                         LoggerType = show[0], // LoggerType = "Echo 10b."
                         CopyrightInfo = show[1], //CopyrightInfo = ".V3.5D Copyright (c) 2006-2007"
-                        LoggerName = show[3].Substring(3, versionStart), //LoggerName = "Echo Logger"
+                        LoggerName = show[3].Substring(3, versionStart - 3), //LoggerName = "Echo Logger"
                         FirmwareVersion = show[3].Substring(versionStart + 9, show[3].Length - (versionStart + 9)), //FirmwareVersion = "13 "
                         RadioMode = Int32.Parse(m.Groups[1].Value),
                         WakeInterval = Int32.Parse(m.Groups[2].Value),
@@ -624,9 +624,14 @@ namespace BelviVex
         /// <summary>
         /// Connect to echo device using the current port name.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override void Connect()
         {
-            throw new NotImplementedException();
+            if (IsConnected)
+                return;
+            _DecaSerial.Open();
+            GetPrompt();
+            IsConnected = true;
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -639,7 +644,7 @@ namespace BelviVex
 
         public override void Disconnect()
         {
-            throw new NotImplementedException();
+            IsConnected = false;
         }
         #endregion
 

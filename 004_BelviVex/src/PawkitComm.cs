@@ -7,8 +7,8 @@ namespace BelviVex {
     /// <summary>
     /// Serial link to a handheld meter; the port and the shared log are handed to the base class.
     /// </summary>
-    public class PawkitComm : AldatorComm {
-        public PawkitComm(string portName, AldatorLog log)
+    public class PawkitComm : DecaComm {
+        public PawkitComm(string portName, DecaLog log)
             : base(portName, log) { }
 
         /// <summary>
@@ -18,7 +18,7 @@ namespace BelviVex {
         public override void Connect() {
             if (IsConnected) return;
             try {
-                _AldatorSerial.Open();
+                _DecaSerial.Open();
                 IsConnected = true;
             } catch(Exception) {
                 IsConnected = false;
@@ -31,7 +31,7 @@ namespace BelviVex {
         public override void Connect(string portName) {
             // Sets the port name before connecting; if already connected, Connect returns early
             // and the new name is not opened.
-            _AldatorSerial.PortName = portName;
+            _DecaSerial.PortName = portName;
             Connect();
         }
 

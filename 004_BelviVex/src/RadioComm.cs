@@ -7,10 +7,10 @@ namespace BelviVex {
     /// Radio setup commands, sent over an existing connection and never opened here.
     /// </summary>
     public class RadioComm {
-        private readonly AldatorComm _Comm;
-        private AldatorLog _Log;
+        private readonly DecaComm _Comm;
+        private DecaLog _Log;
 
-        public RadioComm(AldatorComm comm, AldatorLog log) {
+        public RadioComm(DecaComm comm, DecaLog log) {
             _Comm = comm;
             _Log = log;
         }

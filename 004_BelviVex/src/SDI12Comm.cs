@@ -9,11 +9,11 @@ namespace BelviVex
 	/// </summary>
 	public class SDI12Comm
 	{
-        readonly DecaSerial _DecaSerial;
+        readonly AldatorSerial _DecaSerial;
         readonly DecaLog _Log;
         public int PortNum = 0;
 
-        public SDI12Comm(DecaSerial decaSerial, DecaLog log, int numPorts)
+        public SDI12Comm(AldatorSerial decaSerial, DecaLog log, int numPorts)
 		{
             _DecaSerial = decaSerial;
             _Log = log;
@@ -47,7 +47,7 @@ namespace BelviVex
 
     public class DecaSDI12Comm : SDI12Comm
     {
-        public DecaSDI12Comm(DecaSerial decaSerial, DecaLog log, int numPorts)
+        public DecaSDI12Comm(AldatorSerial decaSerial, DecaLog log, int numPorts)
             : base(decaSerial, log, numPorts)
         {
         }
