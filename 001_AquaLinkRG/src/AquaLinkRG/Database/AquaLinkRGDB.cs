@@ -177,6 +177,7 @@ namespace AquaLinkRG.Database
         {
             try
             {
+                _DBConn.Open();
                 var dirname = Path.GetDirectoryName(_DBConn.DataSource);
                 var folder = Path.Combine(Path.Combine(dirname, "Input"), testName);
                 var tables = Enum.GetValues(System.Type.GetType("AquaLinkRG.Database.Table")).Length;
@@ -228,6 +229,10 @@ namespace AquaLinkRG.Database
             catch (Exception e)
             {
                 _Log.Error(e.Message);
+            }
+            finally
+            {
+                _DBConn.Close();
             }
         }
         #endregion

@@ -8,7 +8,6 @@ using System.Data.SqlServerCe;
 
 using Dorvinex;
 using BelviVex;
-using DecaUtils;
 
 using MoistureSorptionIsotherm;
 using System.ComponentModel;
@@ -318,7 +317,7 @@ namespace AquaLinkRG.Database
         // Checks existence of Name/Type/Creation of mc eq rows
         public bool IsDuplicateMCEquation(string name, string type, DateTime created)
         {
-            return Measurements.Rows.Contains(new object[] { name, type, created });
+            return MCEquation.Rows.Contains(new object[] { name, type, created });
         }
         public bool IsDuplicateMCEquation(MSIModel model)
         {
@@ -550,10 +549,10 @@ namespace AquaLinkRG.Database
                 try
                 {
                     // We don't want record duplicates. Check the Dorvinex Timestamp / serial number pair.
-                    if (this.IsDuplicateMeasurement(rd.DecaSeconds, serialNumber, rd.RecordID))
+                    if (this.IsDuplicateMeasurement(rd.AldatorSeconds, serialNumber, rd.RecordID))
                     {
                         // Effectively synchronizes the UI data source.
-                        row = Measurements.FindByDecaDateTimeSerialNumberDeviceRID((int)rd.DecaSeconds, serialNumber, (int)rd.RecordID);
+                        row = Measurements.FindByDecaDateTimeSerialNumberDeviceRID((int)rd.AldatorSeconds, serialNumber, (int)rd.RecordID);
                         row.AcceptChanges();
                         continue;
                     }
@@ -561,9 +560,9 @@ namespace AquaLinkRG.Database
 
                     row = Measurements.NewMeasurementRow();
 
-                    // DecaSeconds and RecordID are narrowed to int to match the key columns that
+                    // AldatorSeconds and RecordID are narrowed to int to match the key columns that
                     // the lookup above uses.
-                    row.DecaDateTime = (int)rd.DecaSeconds;
+                    row.DecaDateTime = (int)rd.AldatorSeconds;
                     row.SerialNumber = serialNumber;
                     row.DeviceUserName = rd.DeviceUser;
                     row.DeviceRID = (int)rd.RecordID;
@@ -588,9 +587,9 @@ namespace AquaLinkRG.Database
                         row.Duration = (float)rd.Duration;
 
                     row.Annotation = rd.Annotation;
-                    // DateTime is derived from the same DecaSeconds as DecaDateTime, matching what
+                    // DateTime is derived from the same AldatorSeconds as DecaDateTime, matching what
                     // NormalizeMeasurementsDataTable does for loaded rows.
-                    row.DateTime = Dorvinex.DecaTime.GetDotNetTime(rd.DecaSeconds);
+                    row.DateTime = Dorvinex.DecaTime.GetDotNetTime(rd.AldatorSeconds);
 
                     if (rd.MoistureContent != null)
                         row.MoistureContent = (float)rd.MoistureContent;

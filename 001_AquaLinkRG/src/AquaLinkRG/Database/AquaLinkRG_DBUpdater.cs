@@ -65,6 +65,7 @@ namespace AquaLinkRG.Database
         DateTime,        // DATETIME NOT NULL
         ReferenceMC,     // REAL
         MCModelName,     // NVARCHAR(100)
+        SoftwareUserName,// NVARCHAR(100)
         Unknown,         // BLOB
     }
     public enum SoftwareUserField
