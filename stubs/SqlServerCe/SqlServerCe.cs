@@ -18,8 +18,26 @@ namespace System.Data.SqlServerCe
 		public SqlCeConnection(string connectionString)
 		{
 			ConnectionString = connectionString;
-			_Connection = new SqliteConnection("Data Source=" + DataSource);
+			_Connection = new SqliteConnection("Data Source=" + SqlitePath(DataSource));
 		}
+
+		/// <summary>
+		/// Mono.Data.Sqlite reads every ',' of a connection string as ';', so a file in a folder
+		/// whose path holds a comma (the data folder "Dorvinex Devices, Inc") is opened through a
+		/// comma-free link to that folder in the temporary folder.
+		/// </summary>
+		static string SqlitePath(string path)
+		{
+			string folder = IO.Path.GetDirectoryName(IO.Path.GetFullPath(path));
+			if (folder.IndexOf(',') < 0)
+				return path;
+			string link = IO.Path.Combine(IO.Path.GetTempPath(), "sqlce" + folder.Replace('/', '_').Replace(',', '_'));
+			symlink(folder, link);
+			return IO.Path.Combine(link, IO.Path.GetFileName(path));
+		}
+
+		[Runtime.InteropServices.DllImport("libc")]
+		static extern int symlink(string target, string linkPath);
 
 		public string ConnectionString { get; private set; }
 
