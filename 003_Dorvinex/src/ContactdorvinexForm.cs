@@ -9,7 +9,20 @@ namespace Dorvinex
 {
     public partial class ContactDorvinexForm : Form
     {
-        public bool AllowFileUpload { get; set; }
+        // Setting it shows or hides the file row; without the row the message box takes its room.
+        public bool AllowFileUpload
+        {
+            get { return _AllowFileUpload; }
+            set
+            {
+                _AllowFileUpload = value;
+                _FileLbl.Visible = value;
+                _BrowseBtn.Visible = value;
+                _FileTxt.Visible = value;
+                _MessageRTB.Height = value ? 132 : 182;
+            }
+        }
+        private bool _AllowFileUpload;
 
         public delegate void EventHandler(object sender, EventArgs eventArgs);
 
@@ -35,11 +48,7 @@ namespace Dorvinex
             _ReasonCB.SelectedIndex = 0;
             _RespondCB.SelectedIndex = 0;
 
-            _FileLbl.Visible = AllowFileUpload;
-            _BrowseBtn.Visible = AllowFileUpload;
-            _FileTxt.Visible = AllowFileUpload;
-            if (AllowFileUpload == false)
-                _MessageRTB.Height = 182;
+            AllowFileUpload = false;
 
             // Stays disabled until the Shown handler confirms a connection.
             _ContactDorvinexPnl.Enabled = false;

@@ -18,7 +18,6 @@ namespace Dorvinex
 
 		public void Save(string path)
 		{
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			using (FileStream stream = File.Create(path))
 				new XmlSerializer(typeof(T)).Serialize(stream, this);
 		}

@@ -32,7 +32,8 @@ namespace Dorvinex
 		#endregion
 
 		#region Data Members
-		private readonly object _Lock = new object();
+		// Shared by every log object, as several may write the same Events.Log.
+		private static readonly object _Lock = new object();
 		private readonly string _Path;
 		private readonly string _Name;
 		#endregion

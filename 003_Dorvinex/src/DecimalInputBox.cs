@@ -262,14 +262,12 @@ namespace Dorvinex
 		/// <summary>
 		/// Gets text in a form that can be put through conversion routines. </summary>
 		/// 
-		/// <returns> Text with trailing zeroes, negative signs and exponent characters 
+		/// <returns> Text with trailing negative signs and exponent characters 
 		/// removed. </returns>
 
 		public string GetValue()
 		{
-			// Trailing zeros go first so that a trailing "e0" or "e-0" can then be stripped down
-			// to the mantissa.
-			string temp = Text.TrimEnd(new char[] { '0' });
+			string temp = Text;
 
 			// If the end of the entered string is in the form of 'granulations' -, E, or E-, 
 			// leave the temp string value at the base mantissa characters to correctly parse

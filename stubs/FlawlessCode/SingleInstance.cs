@@ -24,7 +24,8 @@ namespace FlawlessCode
 
 		public SingleInstance(Guid identifier)
 		{
-			_Port = 20000 + (int)((uint)identifier.GetHashCode() % 20000);
+			// 20000-31999 stays below the range the system hands out for port 0 and outgoing connections.
+			_Port = 20000 + (int)((uint)identifier.GetHashCode() % 12000);
 			try
 			{
 				_Listener = new TcpListener(IPAddress.Loopback, _Port);
