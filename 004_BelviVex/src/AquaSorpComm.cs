@@ -95,8 +95,7 @@ namespace BelviVex
         }
 
         /// <summary>
-        /// SetMode sends the enum name, not this number, while GetMode casts the reply number back
-        /// to this enum.
+        /// SetMode sends this number, and GetMode casts the reply number back to this enum.
         /// </summary>
         public enum Mode
         {
@@ -390,8 +389,7 @@ namespace BelviVex
         /// <param name="mode">The mode.</param>
         public void SetMode(Mode mode)
         {
-            // Concatenating an enum writes its name, e.g. "set -mode INC_FR_50", not the number 1.
-            this.SendStandardCommand("set -mode " + mode, true);
+            this.SendStandardCommand("set -mode " + (int)mode, true);
         }
 
         /// <summary>

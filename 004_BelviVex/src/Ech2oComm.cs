@@ -309,9 +309,8 @@ namespace BelviVex
             // and line 3 the name and version.
             if (show.Count >= 5)
             {
-                // No whitespace is allowed between the number and the next label. If the reply
-                // does not match, the method returns null.
-                Regex r = new Regex(@"Radio:\s(\d+)Wake:\s(\d+)Resets:\s(\d+)");
+                // If the reply does not match, the method returns null.
+                Regex r = new Regex(@"Radio:\s(\d+)\sWake:\s(\d+)\sResets:\s(\d+)");
 
                 Match m = r.Match(show[4]);
 
@@ -396,7 +395,7 @@ namespace BelviVex
                     int val = (int)type;
                     command += " " + val;
                 }
-                SendCommand(command, true);
+                SendStandardCommand(command, true);
             }
         }
 

@@ -50,12 +50,13 @@ namespace AquaLinkRG.Tests
         }
 
         [Fact]
-        public void TemperatureAndConfig_AreReadAsTheDeviceSendsThem()
+        public void TemperatureModeAndConfig_AreSentAndReadInTheDevicesForm()
         {
-            using (var instrument = new Instrument(Device.Concat(new[] { ">set -temp 25.5 1", "OK", ">get -temp", "25.5 1", ">get -config", "4097" }).ToArray()))
+            using (var instrument = new Instrument(Device.Concat(new[] { ">set -temp 25.5 1", "OK", ">set -mode 1", "OK", ">get -temp", "25.5 1", ">get -config", "4097" }).ToArray()))
             using (var comm = Connect(instrument))
             {
                 comm.SetTemp(25.5, true);
+                comm.SetMode(AquaSorpComm.Mode.INC_FR_50);
                 var temperature = comm.GetTemperature();
                 Assert.Equal(25.5, temperature.Target);
                 Assert.True(temperature.MaintainTemp);

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using BelviVex;
+using Ech2oProbes;
 using Xunit;
 
 namespace AquaLinkRG.Tests
@@ -10,11 +11,13 @@ namespace AquaLinkRG.Tests
         [Fact]
         public void ScanAndPorts_AreReadPerPort()
         {
-            using (var instrument = new Instrument(">scan", "812 0 455 1023 3", ">get -ports", "1 0 1 2 0"))
+            using (var instrument = new Instrument(">scan", "812 0 455 1023 3", ">set -ports 1 0 1 2 0", "OK", ">get -ports", "1 0 1 2 0"))
             using (var comm = new Ech2oComm(instrument.Port, instrument.Log, 5, false))
             {
                 comm.Connect();
                 Assert.Equal(new[] { 812, 0, 455, 1023, 3 }, comm.Scan());
+                comm.SetPorts(new[] { 1, 0, 1, 2, 0 }.Select(p => (ProbeTypes)p).ToArray());
+                Assert.IsType<ErrorResponseException>(Assert.Throws<RetryFailedException>(() => comm.SetPorts(new ProbeTypes[5])).InnerException);
                 Assert.Equal(new[] { 1, 0, 1, 2, 0 }, comm.GetPorts().Select(p => (int)p));
                 comm.Disconnect();
                 Assert.False(comm.IsConnected);
@@ -25,7 +28,7 @@ namespace AquaLinkRG.Tests
         public void StatusAndShow_AreParsedFromTheirLines()
         {
             using (var instrument = new Instrument(">ping -stat", "Battery", "3620", "RSSI", "-71",
-                ">show", "Echo 10b.", "V3.5D Copyright (c) 2006-2007", "", "Id:Echo Logger Version: 13", "Radio: 1Wake: 15Resets: 5"))
+                ">show", "Echo 10b.", "V3.5D Copyright (c) 2006-2007", "", "Id:Echo Logger Version: 13", "Radio: 1 Wake: 15 Resets: 5"))
             using (var comm = new Ech2oComm(instrument.Port, instrument.Log, 5, false))
             {
                 comm.Connect();
