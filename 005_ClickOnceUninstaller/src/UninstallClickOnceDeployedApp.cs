@@ -40,13 +40,14 @@ namespace ClickOnceUninstaller
         {
             try
             {
-                string startFolder = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.Programs)).FullName; // just for user
                 string desktopFolder = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory)).FullName; // just for user
 
                 // File.Delete does not throw when the shortcut is absent, so a second run is
-                // harmless.
-                System.IO.File.Delete(System.IO.Path.Combine(startFolder, String.Format(@"Dorvinex\{0}.APPREF-MS", programName)));
+                // harmless. The desktop goes first: where no start-menu folder is found, the
+                // DirectoryInfo below throws.
                 System.IO.File.Delete(System.IO.Path.Combine(desktopFolder, String.Format("{0}.APPREF-MS", programName)));
+                string startFolder = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.Programs)).FullName; // just for user
+                System.IO.File.Delete(System.IO.Path.Combine(startFolder, String.Format(@"Dorvinex\{0}.APPREF-MS", programName)));
 
             }
             catch (Exception)

@@ -12,11 +12,14 @@ namespace AquaLinkRG.Tests
         const string Arguments = "dfshim.dll,ShArpMaintain AquaLink RG.application, Culture=neutral, PublicKeyToken=0123456789abcdef, processorArchitecture=msil";
 
         [Fact]
-        public void StartsRundll32WithTheUninstallStringOnlyWhenTheEntryExists()
+        public void RemovesTheDesktopShortcutAndStartsRundll32OnlyWhenTheEntryExists()
         {
             string dir = Path.Combine(Path.GetTempPath(), "AquaLinkRG.Tests." + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             string log = Path.Combine(dir, "rundll32.log");
+            string shortcut = Path.Combine(dir, "AquaLink RG.APPREF-MS"), other = Path.Combine(dir, "Other.APPREF-MS");
+            File.WriteAllText(shortcut, "");
+            File.WriteAllText(other, "");
 
             // Mono keeps the registry in files per user: delete a leftover entry, and afterwards
             // the first key on the entry's path that the test creates.
@@ -34,6 +37,8 @@ namespace AquaLinkRG.Tests
             {
                 RunUninstaller(log);
                 Assert.False(File.Exists(log));
+                Assert.False(File.Exists(shortcut));
+                Assert.True(File.Exists(other));
 
                 using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Entry))
                 {
@@ -63,6 +68,7 @@ namespace AquaLinkRG.Tests
             };
             start.EnvironmentVariables["PATH"] = Path.Combine(bin, "rundll32") + Path.PathSeparator + start.EnvironmentVariables["PATH"];
             start.EnvironmentVariables["RUNDLL32_LOG"] = log;
+            start.EnvironmentVariables["XDG_DESKTOP_DIR"] = Path.GetDirectoryName(log);
             using (Process process = Process.Start(start))
             {
                 string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
