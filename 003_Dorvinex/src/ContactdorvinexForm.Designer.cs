@@ -81,7 +81,6 @@ namespace Dorvinex
             // 
             // _SendBtn
             // 
-            this._SendBtn.DialogResult = System.Windows.Forms.DialogResult.OK;
             this._SendBtn.Location = new System.Drawing.Point(172, 395);
             this._SendBtn.Name = "_SendBtn";
             this._SendBtn.Size = new System.Drawing.Size(75, 23);
@@ -263,7 +262,6 @@ namespace Dorvinex
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Contact Dorvinex";
             this.Shown += new System.EventHandler(this.ContactDorvinexForm_Shown);
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ContactDorvinexForm_FormClosing);
             this._ContactDorvinexPnl.ResumeLayout(false);
             this._ContactDorvinexPnl.PerformLayout();
             this.ResumeLayout(false);

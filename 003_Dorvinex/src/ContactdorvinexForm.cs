@@ -37,9 +37,6 @@ namespace Dorvinex
             INTERNET_CONNECTION_CONFIGURED = 0x40,
         }
 
-        private bool _Close = true;
-
-
         public ContactDorvinexForm()
         {
             InitializeComponent();
@@ -136,16 +133,12 @@ namespace Dorvinex
             if (_NameTxt.Text == string.Empty)
             {
                 MessageBox.Show(this, "You must provide a name.", "Name field is empty");
-                // The Send button carries DialogResult OK, so the form closes after this click;
-                // clearing the flag cancels that close.
-                _Close = false;
                 return;
             }
 
             if (_MessageRTB.Text == string.Empty)
             {
                 MessageBox.Show(this, "You must provide a message.", "Message field is empty");
-                _Close = false;
                 return;
             }
 
@@ -154,7 +147,7 @@ namespace Dorvinex
             // On failure the warning is shown inside; the form still closes afterward.
             SendUsingWebClient();
 
-            _Close = true;
+            DialogResult = DialogResult.OK;
         }
 
         private void ContactDorvinexForm_Shown(object sender, EventArgs e)
@@ -169,17 +162,8 @@ namespace Dorvinex
                 MessageBox.Show(this, "No internet connection detected. You must first connect to\n" +
                     "the internet in order to contact Dorvinex via this form.",
                     "No Internet Connection", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                // This close is not cancelled because _Close is still true here.
                 Close();
             }
-        }
-
-        private void ContactDorvinexForm_FormClosing(object sender, FormClosingEventArgs e)
-        {
-            // Cancel once per failed check, then reset so the next close request goes through.
-            e.Cancel = _Close == false;
-
-            _Close = true;
         }
     }
 }

@@ -34,6 +34,7 @@ namespace Dorvinex
 		public static readonly string DataLocation;
 		public static readonly DecaLog Log;
 		protected static AldatorForm _Form;
+		static FlawlessCode.SingleInstance _SingleInstance;
 
 		public static bool FirstTime { get; set; }
 
@@ -133,8 +134,9 @@ namespace Dorvinex
 		protected static void InitProgramThread()
 		{
 			// The entry assembly GUID identifies the app, so every launch of the same program
-			// finds the same first instance.
-			using (FlawlessCode.SingleInstance singleInstance = new FlawlessCode.SingleInstance(GetEntryAssemblyGuid()))
+			// finds the same first instance. The instance is kept for the program's life, so the
+			// first one goes on listening.
+			FlawlessCode.SingleInstance singleInstance = _SingleInstance = new FlawlessCode.SingleInstance(GetEntryAssemblyGuid());
 			{
 				if (singleInstance.IsFirstInstance)
 				{
@@ -143,8 +145,9 @@ namespace Dorvinex
 				}
 				else
 				{
-					// A later instance only forwards its command line to the first one.
+					// A later instance only forwards its command line to the first one, then ends.
 					singleInstance.PassArgumentsToFirstInstance(Environment.GetCommandLineArgs());
+					Environment.Exit(0);
 				}
 			}
 		}

@@ -70,6 +70,9 @@ namespace FlawlessCode
 			});
 			thread.IsBackground = true;
 			thread.Start();
+			// At exit Mono would tear the socket down under the blocked Accept, which then throws;
+			// stopping the listener first ends the thread cleanly.
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) => Dispose();
 		}
 
 		public void PassArgumentsToFirstInstance(string[] arguments)

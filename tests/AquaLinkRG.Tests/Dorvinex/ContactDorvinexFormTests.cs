@@ -115,19 +115,33 @@ namespace AquaLinkRG.Tests
 		}
 
 		[Fact]
-		public void EmptyNameOrMessageIsRefusedAndTheFormStays()
+		public void EmptyNameOrMessageIsRefusedAndTheFormStaysThenSendClosesItWithOK()
 		{
-			var form = Open(false);
-			Fill(form, "", "Hello");
-			Assert.Equal(new[] { "Name field is empty" }, Send(form));
-			form.Close();
-			Assert.True(form.Visible);
-
-			Fill(form, "Ann", "");
-			Assert.Equal(new[] { "Message field is empty" }, Send(form));
-			form.Close();
-			Assert.True(form.Visible);
-			Assert.False(File.Exists(Record));
+			// Opened as a dialog and Send clicked as a user does: each click gets its own fill.
+			var form = new ContactDorvinexForm();
+			_Forms.Add(form);
+			var fills = new Queue<string[]>(new[] { new[] { "", "Hello" }, new[] { "Ann", "" }, new[] { "Ann", "Hello" } });
+			var captions = new List<string>();
+			var postedBefore = new List<bool>();
+			DialogResult result = DialogResult.None;
+			using (var clicker = new System.Windows.Forms.Timer { Interval = 100 })
+			{
+				clicker.Tick += (s, e) =>
+				{
+					if (fills.Count == 0 || !form.Visible || !Field<Panel>(form, "_ContactDorvinexPnl").Enabled)
+						return;
+					postedBefore.Add(File.Exists(Record));
+					string[] fill = fills.Dequeue();
+					Fill(form, fill[0], fill[1]);
+					Field<Button>(form, "_SendBtn").PerformClick();
+				};
+				clicker.Start();
+				WithDialogs(() => result = form.ShowDialog(), box => { captions.Add(box.Text); box.Close(); }, form);
+			}
+			Assert.Equal(new[] { "Name field is empty", "Message field is empty" }, captions);
+			Assert.Equal(new[] { false, false, false }, postedBefore);
+			Assert.Equal(DialogResult.OK, result);
+			Assert.Single(File.ReadAllText(Record).Split(new[] { "POST " }, StringSplitOptions.RemoveEmptyEntries));
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -31,25 +32,56 @@ namespace AquaLinkRG.Tests
 [assembly: System.Reflection.AssemblyProduct(""Deca Program"")]
 class TestProgram : Dorvinex.DecaProgram
 {{
-	static void Main()
+	static void Main(string[] args)
 	{{
 		HandleException(new System.Exception(""outer"", new System.IO.IOException(""inner"")));
 		HandleException(new Dorvinex.DecaException(""deca failure""));
 		InitProgramThread();
 		System.Console.Write(DataLocation);
+		if (args.Length == 0 || args[0] != ""window"")
+			return;
+		// The window minimizes itself once the window manager has it, then says each state it takes
+		// (Mono raises no SizeChanged on a restore), and closes when it is brought back.
+		System.Console.WriteLine();
+		_Form = new Dorvinex.AldatorForm();
+		var timer = new System.Windows.Forms.Timer {{ Interval = 500 }};
+		var said = System.Windows.Forms.FormWindowState.Normal;
+		bool asked = false;
+		timer.Tick += (s, e) =>
+		{{
+			if (!asked)
+				_Form.WindowState = System.Windows.Forms.FormWindowState.Minimized;
+			else if (_Form.WindowState != said)
+			{{
+				said = _Form.WindowState;
+				System.Console.WriteLine(said);
+				if (said == System.Windows.Forms.FormWindowState.Normal)
+					_Form.Close();
+			}}
+			asked = true;
+		}};
+		_Form.Shown += (s, e) => timer.Start();
+		System.Windows.Forms.Application.Run(_Form);
 	}}
 }}";
 
-		string Run(string exe, string arguments)
+		Process Start(string exe, string arguments)
 		{
 			var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments) { UseShellExecute = false, RedirectStandardOutput = true };
 			start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(_Dir, "config");
-			using (Process process = Process.Start(start))
+			start.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(_Dir, "data");
+			return Process.Start(start);
+		}
+
+		string Run(string exe, string arguments)
+		{
+			using (Process process = Start(exe, arguments))
 			{
-				string output = process.StandardOutput.ReadToEnd();
-				Assert.True(process.WaitForExit(60000));
+				if (!process.WaitForExit(30000))
+					process.Kill();
+				Assert.True(process.HasExited, "the program did not end by itself");
 				Assert.Equal(0, process.ExitCode);
-				return output;
+				return process.StandardOutput.ReadToEnd();
 			}
 		}
 
@@ -66,7 +98,7 @@ class TestProgram : Dorvinex.DecaProgram
 			CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, string.Format(Source, id));
 			Assert.DoesNotContain(built.Errors.Cast<CompilerError>(), e => !e.IsWarning);
 
-			// Alone, the program is the first instance: it listens, then lets go as InitProgramThread returns.
+			// Alone, the program is the first instance: it listens until it ends.
 			string dataLocation = Run(exe, "");
 			Assert.Equal(Path.Combine(_Dir, "config", "AquaLinkRG Tests", "Deca Program"), dataLocation);
 			string log = File.ReadAllText(Path.Combine(dataLocation, "Events.Log"));
@@ -75,7 +107,7 @@ class TestProgram : Dorvinex.DecaProgram
 			Assert.Contains("2) System.IO.IOException: inner", log);
 			Assert.Contains("Dorvinex.DecaException: deca failure", log);
 
-			// While a first instance listens, the program learns it is not first and hands its arguments over.
+			// While a first instance listens, the program learns it is not first, hands its arguments over and ends.
 			var received = new List<string[]>();
 			using (var first = new SingleInstance(id))
 			using (var arrived = new ManualResetEventSlim())
@@ -83,10 +115,41 @@ class TestProgram : Dorvinex.DecaProgram
 				Assert.True(first.IsFirstInstance);
 				first.ArgumentsReceived += (s, e) => { received.Add(e.Args); arrived.Set(); };
 				first.ListenForArgumentsFromSuccessiveInstances();
-				Run(exe, "open \"two words\"");
+				Assert.Equal("", Run(exe, "open \"two words\""));
 				Assert.True(arrived.Wait(10000));
 			}
 			Assert.Equal(new[] { exe, "open", "two words" }, received.Single());
+
+			// Under a window manager, a first program that runs minimized is brought back to Normal
+			// by a later start, which ends without a window of its own.
+			string ready = Path.Combine(_Dir, "wm-ready");
+			var wmStart = new ProcessStartInfo("openbox", "--startup \"touch " + ready + "\"") { UseShellExecute = false };
+			wmStart.EnvironmentVariables["XDG_CONFIG_HOME"] = wmStart.EnvironmentVariables["XDG_CACHE_HOME"] = _Dir;
+			Process wm = Process.Start(wmStart);
+			for (int i = 0; i < 100 && !File.Exists(ready); i++)
+				Thread.Sleep(100);
+			using (wm)
+			using (Process first = Start(exe, "window"))
+			using (var states = new BlockingCollection<string>())
+			{
+				try
+				{
+					first.OutputDataReceived += (s, e) => { if (e.Data != null) states.Add(e.Data); };
+					first.BeginOutputReadLine();
+					string state;
+					while (states.TryTake(out state, 20000) && state != "Minimized") { }
+					Assert.Equal("Minimized", state);
+					Assert.Equal("", Run(exe, "window"));
+					Assert.True(states.TryTake(out state, 20000));
+					Assert.Equal("Normal", state);
+					Assert.True(first.WaitForExit(20000));
+				}
+				finally
+				{
+					if (!first.HasExited) first.Kill();
+					wm.Kill();
+				}
+			}
 		}
 	}
 }
