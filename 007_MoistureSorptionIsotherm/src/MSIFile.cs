@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -32,8 +35,8 @@ namespace MoistureSorptionIsotherm
                 }
             }
 
-            // Create a new file and write XML to it.
-            using (FileStream stream = new FileStream(filename, FileMode.OpenOrCreate))
+            // Create a new file, or empty an existing one, and write XML to it.
+            using (FileStream stream = new FileStream(filename, FileMode.Create))
             {
                 (new XmlSerializer(typeof(MSIModelFile))).Serialize(stream, modelFile);
             }
@@ -44,9 +47,9 @@ namespace MoistureSorptionIsotherm
             MSIModelFile file;
 
             // Open the file and deserialize it into memory.
-            using (FileStream stream = new FileStream(filename, FileMode.OpenOrCreate))
+            using (FileStream stream = new FileStream(filename, FileMode.Open))
             {
-                file = (MSIModelFile) (new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter()).Deserialize(stream);
+                file = (MSIModelFile) (new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new ModelBinder() }).Deserialize(stream);
 
                 stream.Close();
             }
@@ -65,12 +68,32 @@ namespace MoistureSorptionIsotherm
                 }
             }
 
-            // Create a new file and write binary data to it.
-            using (FileStream stream = System.IO.File.Open(filename, FileMode.OpenOrCreate))
+            // Create a new file, or empty an existing one, and write binary data to it.
+            using (FileStream stream = System.IO.File.Open(filename, FileMode.Create))
             {
                 (new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter()).Serialize(stream, modelFile);
 
                 stream.Close();
+            }
+        }
+
+        /// <summary>
+        /// Lets a binary model file make the model types alone, whatever version wrote them; any
+        /// other type in the file is refused before it is made.
+        /// </summary>
+        private sealed class ModelBinder : SerializationBinder
+        {
+            private static readonly Type[] ModelTypes = { typeof(MSIModelFile), typeof(DLPModel), typeof(GABModel), typeof(BETModel),
+                                                          typeof(List<DLPModel>), typeof(List<GABModel>), typeof(List<BETModel>),
+                                                          typeof(MSIDirection), typeof(MSIBasis) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (Type type in ModelTypes)
+                    if (type.FullName.Split(',')[0] == typeName.Split(',')[0])
+                        return type;
+
+                throw new SerializationException("A model file holds no type " + typeName + ".");
             }
         }
 
@@ -96,7 +119,8 @@ namespace MoistureSorptionIsotherm
 
             XmlDocument axdFile = new XmlDocument();
 
-            axdFile.Load(XmlReader.Create(filename, xmlSettings));
+            using (XmlReader reader = XmlReader.Create(filename, xmlSettings))
+                axdFile.Load(reader);
 
             // Get the test element.
             XmlElement testElement = axdFile.DocumentElement["Test"];
@@ -168,7 +192,8 @@ namespace MoistureSorptionIsotherm
 
             XmlDocument axdFile = new XmlDocument();
 
-            axdFile.Load(XmlReader.Create(filename, xmlSettings));
+            using (XmlReader reader = XmlReader.Create(filename, xmlSettings))
+                axdFile.Load(reader);
 
             // Get the test element.
             XmlElement testElement = axdFile.DocumentElement["Test"];
@@ -247,7 +272,7 @@ namespace MoistureSorptionIsotherm
                 }
             }
 
-            return sum > 0 ? sum/count : 0;
+            return count > 0 ? sum/count : 0;
         }
 
         private static void GetCoefs(XmlNode coefElement, out DLPModel dlpEq, out GABModel gabEq, out BETModel betEq)

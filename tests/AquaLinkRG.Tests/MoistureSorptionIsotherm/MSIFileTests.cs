@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Schema;
 using MoistureSorptionIsotherm;
 using Xunit;
@@ -131,6 +133,31 @@ namespace AquaLinkRG.Tests
             MSIFile.CreateBinaryMDLFile(NewModelFile(), path, true);
 
             AssertSameModels(MSIFile.ParseBinaryMDLFile(path));
+        }
+
+        [Fact]
+        public void ModelFiles_WrittenOverLongerFileWithoutOverwrite_ReadBackWhole()
+        {
+            string xml = Path.Combine(_Dir, "models.xml"), binary = Path.Combine(_Dir, "models.mdl");
+            File.WriteAllText(xml, new string('x', 5000));
+            File.WriteAllText(binary, new string(' ', 5000));
+
+            MSIFile.CreateXMLMDLFile(NewModelFile(), xml, false);
+            MSIFile.CreateBinaryMDLFile(NewModelFile(), binary, false);
+
+            AssertSameModels(MSIFile.ParseXMLMDLFile(xml));
+            Assert.True(new FileInfo(binary).Length < 5000);
+            AssertSameModels(MSIFile.ParseBinaryMDLFile(binary));
+        }
+
+        [Fact]
+        public void ParseBinaryMDLFile_RefusesAFileOfAnotherType()
+        {
+            string path = Path.Combine(_Dir, "other.mdl");
+            using (FileStream stream = File.Create(path))
+                new BinaryFormatter().Serialize(stream, new System.Collections.ArrayList { "not a model" });
+
+            Assert.Throws<SerializationException>(() => MSIFile.ParseBinaryMDLFile(path));
         }
 
         [Fact]
