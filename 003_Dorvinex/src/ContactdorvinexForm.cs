@@ -77,9 +77,9 @@ namespace Dorvinex
             // caller.
             try
             {
-                WebClient myWebClient = new WebClient
+                using WebClient myWebClient = new WebClient
                 {
-                    BaseAddress = "http://www.contact-service.example/php-bin/app_ContactDorvinex.php"
+                    BaseAddress = "https://www.contact-service.example/php-bin/app_ContactDorvinex.php"
                 };
 
                 // The subject joins product name and reason, for example "MyApp: Report Bug".

@@ -41,9 +41,9 @@ namespace Dorvinex
 		/// </summary>
 		protected static void ErrorBeep()
 		{
-			// Frequency 10 and duration 500 are passed straight to the kernel32 Beep function: 10
+			// Frequency 1000 and duration 500 are passed straight to the kernel32 Beep function: 1000
 			// Hz for 500 ms.
-			Beep(10, 500);
+			Beep(1000, 500);
 		}
 		#endregion
 
@@ -118,7 +118,7 @@ namespace Dorvinex
 			if(kpr.Equals(dsep))
 			{
 				// dsep is legal as the first char string:
-				if(Text.Contains(".") || SelectionStart < Text.IndexOfAny(exponent))
+				if(Text.Contains(dsep) || (Text.IndexOfAny(exponent) > -1 && SelectionStart > Text.IndexOfAny(exponent)))
 				{
 					e.Handled = true;
 					ErrorBeep();

@@ -1,11 +1,15 @@
 // Stand-in for the contact web service (php-bin/app_ContactDorvinex.php) that the contact form
 // posts to. It listens on loopback and is reached as the HTTP proxy (http_proxy), so the form keeps
-// its address; it appends each request it receives (request line, headers and body: the form post,
-// the file upload) to its record file and answers 200 OK.
+// its address; the form's HTTPS request comes as a CONNECT, which it answers as that host over TLS
+// with its own certificate. It appends each request it receives (request line, headers and body:
+// the form post, the file upload) to its record file and answers 200 OK.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
 namespace ContactService
@@ -22,7 +26,43 @@ namespace ContactService
 			string record = Path.GetFullPath(args.Length > 1 ? args[1] : "contact-service.log");
 			listener.Start();
 			Console.WriteLine("Listening on http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/, recording to " + record);
+			Console.WriteLine("Answering TLS as " + Certificate.Subject + " with contact-service.crt beside the stand-in");
 			Serve(listener, record);
+		}
+
+		private static X509Certificate2 _Certificate;
+
+		/// <summary>
+		/// The certificate for www.contact-service.example that TLS is answered with: made by openssl
+		/// beside the stand-in on first use, as contact-service.crt (to be trusted by the client) and
+		/// contact-service.pfx (with its key).
+		/// </summary>
+		public static X509Certificate2 Certificate
+		{
+			get
+			{
+				string folder = Path.GetDirectoryName(typeof(Program).Assembly.Location);
+				if (_Certificate == null && !File.Exists(Path.Combine(folder, "contact-service.pfx")))
+				{
+					OpenSsl(folder, "req -x509 -newkey rsa:2048 -nodes -days 3650 -keyout contact-service.key -out contact-service.crt " +
+					                "-subj /CN=www.contact-service.example -addext subjectAltName=DNS:www.contact-service.example");
+					OpenSsl(folder, "pkcs12 -export -in contact-service.crt -inkey contact-service.key -out contact-service.pfx " +
+					                "-passout pass:contact-service -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
+				}
+				return _Certificate ?? (_Certificate = new X509Certificate2(Path.Combine(folder, "contact-service.pfx"), "contact-service"));
+			}
+		}
+
+		private static void OpenSsl(string folder, string arguments)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("openssl", arguments) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardError = true };
+			using (Process openssl = Process.Start(start))
+			{
+				string error = openssl.StandardError.ReadToEnd();
+				openssl.WaitForExit();
+				if (openssl.ExitCode != 0)
+					throw new InvalidOperationException("openssl " + arguments + ": " + error);
+			}
 		}
 
 		/// <summary>
@@ -35,7 +75,7 @@ namespace ContactService
 					Receive(client.GetStream(), record);
 		}
 
-		private static void Receive(NetworkStream stream, string record)
+		private static void Receive(Stream stream, string record)
 		{
 			// The head ends at the first blank line; the body is Content-Length bytes after it.
 			StringBuilder head = new StringBuilder();
@@ -45,6 +85,17 @@ namespace ContactService
 				if (b < 0)
 					return;
 				head.Append((char)b);
+			}
+			if (head.ToString().StartsWith("CONNECT "))
+			{
+				// A tunnel to the service's HTTPS port: the request comes inside it, over TLS.
+				Answer(stream, "HTTP/1.1 200 Connection established\r\n\r\n");
+				using (SslStream tls = new SslStream(stream))
+				{
+					tls.AuthenticateAsServer(Certificate);
+					Receive(tls, record);
+				}
+				return;
 			}
 			int length = 0;
 			foreach (string line in head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
@@ -72,7 +123,7 @@ namespace ContactService
 			Answer(stream, "HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
 		}
 
-		private static void Answer(NetworkStream stream, string text)
+		private static void Answer(Stream stream, string text)
 		{
 			byte[] bytes = Encoding.ASCII.GetBytes(text);
 			stream.Write(bytes, 0, bytes.Length);

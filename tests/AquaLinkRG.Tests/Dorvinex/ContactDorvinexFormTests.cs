@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
@@ -14,7 +15,8 @@ namespace AquaLinkRG.Tests
 {
 	/// <summary>
 	/// The contact form against the contact-service stand-in, reached as the http_proxy on a free
-	/// loopback port; message boxes are read and closed from a timer.
+	/// loopback port, whose certificate alone is trusted besides the machine's; message boxes are
+	/// read and closed from a timer.
 	/// </summary>
 	[Collection("Dorvinex")]
 	public class ContactDorvinexFormTests : IDisposable
@@ -39,12 +41,16 @@ namespace AquaLinkRG.Tests
 				catch (InvalidOperationException) { }
 			}) { IsBackground = true }.Start();
 			UseProxy(((IPEndPoint)_Service.LocalEndpoint).Port);
+			string service = ContactService.Program.Certificate.GetCertHashString();
+			ServicePointManager.ServerCertificateValidationCallback = (s, certificate, chain, errors) =>
+				errors == SslPolicyErrors.None || certificate.GetCertHashString() == service;
 		}
 
 		public void Dispose()
 		{
 			_Forms.ForEach(f => f.Dispose());
 			_Service.Stop();
+			ServicePointManager.ServerCertificateValidationCallback = null;
 			Environment.SetEnvironmentVariable("http_proxy", _Proxy);
 			WebRequest.DefaultWebProxy = _DefaultProxy;
 			Directory.Delete(_Dir, true);
@@ -100,7 +106,9 @@ namespace AquaLinkRG.Tests
 
 			string[] requests = File.ReadAllText(Record).Split(new[] { "POST " }, StringSplitOptions.RemoveEmptyEntries);
 			Assert.Equal(2, requests.Length);
-			Assert.All(requests, r => Assert.StartsWith("http://www.contact-service.example/php-bin/app_ContactDorvinex.php ", r));
+			// Each came through a tunnel, over TLS: a plain proxy request names the whole address.
+			Assert.All(requests, r => Assert.StartsWith("/php-bin/app_ContactDorvinex.php ", r));
+			Assert.All(requests, r => Assert.Contains("Host: www.contact-service.example\r\n", r));
 			string body = requests[0].Substring(requests[0].IndexOf("\r\n\r\n") + 4).Trim();
 			var fields = body.Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1].Replace('+', ' ')));
 			Assert.EndsWith(": Give Feedback", fields["EmailSubject"]);

@@ -101,6 +101,17 @@ namespace AquaLinkRG.Tests
 					Assert.Equal(100.0, box.DoubleValue);
 					box.Text = "-2.50e";
 					Assert.Equal(-2.5m, box.DecimalValue);
+					// A decimal separator goes in the mantissa, not in the exponent.
+					box.Text = "1e5";
+					box.SelectionStart = 0;
+					Assert.False(box.Refuses('.'));
+					box.SelectionStart = 3;
+					Assert.True(box.Refuses('.'));
+					// The culture's separator, typed a second time, is refused.
+					Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+					box.Text = "1,5";
+					box.SelectionStart = 3;
+					Assert.True(box.Refuses(','));
 				}
 			}
 			finally
