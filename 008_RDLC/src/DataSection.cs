@@ -81,10 +81,9 @@ namespace RDLC
             get { return _FontSize; }
             set
             {
-                // FontSize is read through value.Value, so assigning null throws
-                // InvalidOperationException. A size that fails IsValidFontSize is ignored, and the
-                // previous size stays.
-                if (IsValidFontSize(value.Value))
+                // Assigning null clears the size. A size that fails IsValidFontSize is ignored, and
+                // the previous size stays.
+                if (value == null || IsValidFontSize(value.Value))
                 {
                     if (!this._FontSize.HasValue)
                         this._FontSize = 0;
@@ -335,15 +334,15 @@ namespace RDLC
             if (this.Padding != null)
                 this.Padding.Write(writer);
 
-            // LineHeight is written as a bare number, with no "pt" suffix, unlike FontSize.
+            // LineHeight is a size in points, written with a "pt" suffix like FontSize.
             if (this.LineHeight != null)
                 writer.WriteElementString("LineHeight",
-                    this.LineHeight.Value.ToString());
+                    this.LineHeight.Value + "pt");
 
-            // bool.ToString gives "True" or "False" here, with no lowercasing.
+            // Lowercased, so true is written as "true".
             if (this.CanSort != null)
                 writer.WriteElementString("CanSort",
-                    this.CanSort.Value.ToString());
+                    this.CanSort.Value.ToString().ToLower());
 
             if (this.Direction != null)
                 writer.WriteElementString("Direction",
@@ -805,10 +804,10 @@ namespace RDLC
                 this.Color.ToString());
 
             writer.WriteElementString("LineHeight",
-                this.LineHeight.ToString());
+                this.LineHeight + "pt");
 
             writer.WriteElementString("CanSort",
-                this.CanSort.ToString());
+                this.CanSort.ToString().ToLower());
 
             writer.WriteElementString("Direction",
                 this.Direction.ToString());

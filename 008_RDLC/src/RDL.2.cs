@@ -613,10 +613,10 @@ namespace RDLC
                 writer.WriteElementString("DataTransform",
                     this.DataTransform);
 
-            // bool.ToString is used here, giving "True" or "False".
+            // Lowercased, so true is written as "true".
             if (this.DeferVariableEvaluation != null)
                 writer.WriteElementString("DeferVariableEvaluation",
-                    this.DeferVariableEvaluation.Value.ToString());
+                    this.DeferVariableEvaluation.Value.ToString().ToLower());
 
             if (this.Description != null)
                 writer.WriteElementString("Description", this.Description);
@@ -854,6 +854,10 @@ namespace RDLC
             // attribute.
             if (this.DataField != null)
                 writer.WriteElementString("DataField", null, this.DataField);
+
+            // Value is written only when set: an expression that replaces the field's data.
+            if (this.Value != null)
+                writer.WriteElementString("Value", null, this.Value);
 
             writer.WriteEndElement();
         }

@@ -241,9 +241,8 @@ namespace RDLC
             }
             if (KeepTogether != null)
             {
-                // bool.ToString gives "True" or "False" with a capital letter. Header, footer and
-                // textbox flags lowercase theirs to "true" or "false".
-                writer.WriteElementString("KeepTogether", KeepTogether.Value.ToString());
+                // Lowercased to "true" or "false", like the header, footer and textbox flags.
+                writer.WriteElementString("KeepTogether", KeepTogether.Value.ToString().ToLower());
             }
             if (NoRowsMessage != null)
             {
@@ -251,11 +250,11 @@ namespace RDLC
             }
             if (PageBreakAtEnd != null)
             {
-                writer.WriteElementString("PageBreakAtEnd", PageBreakAtEnd.Value.ToString());
+                writer.WriteElementString("PageBreakAtEnd", PageBreakAtEnd.Value.ToString().ToLower());
             }
             if (PageBreakAtStart != null)
             {
-                writer.WriteElementString("PageBreakAtStart", PageBreakAtStart.Value.ToString());
+                writer.WriteElementString("PageBreakAtStart", PageBreakAtStart.Value.ToString().ToLower());
             }
             // Unlike NoRowsMessage, an empty ToolTip is skipped too, so "" produces no element
             // here, while an empty NoRowsMessage is written as an empty element.
@@ -1252,8 +1251,8 @@ namespace RDLC
             {
                 Visibility.Write(writer);
             }
-            // A double keeps its fraction, e.g. 12.5 gives "12.5pt".
-            writer.WriteElementString("Height", Height + "pt");
+            // A double keeps its fraction, e.g. 12.5 gives "12.5pt" in any culture.
+            writer.WriteElementString("Height", Height.ToString(System.Globalization.CultureInfo.InvariantCulture) + "pt");
             writer.WriteEndElement();
         }
     }
@@ -1380,8 +1379,7 @@ namespace RDLC
         {
             if (CanGrow != null)
             {
-                // CanGrow and CanShrink are lowercased to "true" or "false". HideDuplicates below
-                // keeps the capitalised "True" or "False".
+                // The flags are lowercased to "true" or "false".
                 writer.WriteElementString("CanGrow", CanGrow.Value.ToString().ToLower());
             }
             if (CanShrink != null)
@@ -1390,7 +1388,7 @@ namespace RDLC
             }
             if (HideDuplicates != null)
             {
-                writer.WriteElementString("HideDuplicates", HideDuplicates.Value.ToString());
+                writer.WriteElementString("HideDuplicates", HideDuplicates.Value.ToString().ToLower());
             }
             if (RepeatWith != null)
             {

@@ -121,8 +121,8 @@ namespace RDLC
         }
 
         /// <summary>
-        /// The Name is an attribute of the DataSource element. The ConnectionProperties child
-        /// appears only when one was assigned.
+        /// The Name is an attribute of the DataSource element. The ConnectionProperties and
+        /// DataSourceReference children appear only when assigned.
         /// </summary>
         public void Write(XmlTextWriter writer)
         {
@@ -131,6 +131,10 @@ namespace RDLC
             if (ConnectionProperties != null)
             {
                 ConnectionProperties.Write(writer);
+            }
+            if (DataSourceReference != null)
+            {
+                writer.WriteElementString("DataSourceReference", DataSourceReference);
             }
             writer.WriteEndElement();
         }
@@ -386,9 +390,9 @@ namespace RDLC
         private PageOrientation _Orientation;
 
         /// <summary>
-        /// Setting this to a new value always replaces PageWidth and PageHeight with the Letter
-        /// dimensions. Any custom page size is overwritten. Setting the current value again changes
-        /// nothing.
+        /// Setting this to a new value turns the page: PageWidth and PageHeight keep their sizes
+        /// and swap where needed, so the longer side runs across in Landscape and down in
+        /// Portrait. Setting the current value again changes nothing.
         /// </summary>
         public PageOrientation Orientation
         {
@@ -402,13 +406,11 @@ namespace RDLC
                 {
                     // Landscape swaps the Letter sides to 792 x 612. With half-inch margins the
                     // inner width becomes 720 and the center 360.
-                    PageWidth = LetterPageHeight;
-                    PageHeight = LetterPageWidth;
+                    if (PageWidth < PageHeight) (PageWidth, PageHeight) = (PageHeight, PageWidth);
                 }
                 else
                 {
-                    PageWidth = LetterPageWidth;
-                    PageHeight = LetterPageHeight;
+                    if (PageWidth > PageHeight) (PageWidth, PageHeight) = (PageHeight, PageWidth);
                 }
                 _InnerPageWidth = PageWidth - _LeftMargin - _RightMargin;
                 _InnerPageHeight = PageHeight - _TopMargin - _BottomMargin;
@@ -499,9 +501,9 @@ namespace RDLC
 
         protected override void WriteDetails(XmlTextWriter writer)
         {
-            // A bool? prints as "True" or "False". Null leaves the element out.
-            if (PageBreakAtEnd != null) writer.WriteElementString("PageBreakAtEnd", PageBreakAtEnd.ToString());
-            if (PageBreakAtStart != null) writer.WriteElementString("PageBreakAtStart", PageBreakAtStart.ToString());
+            // Lowercased to "true" or "false". Null leaves the element out.
+            if (PageBreakAtEnd != null) writer.WriteElementString("PageBreakAtEnd", PageBreakAtEnd.ToString().ToLower());
+            if (PageBreakAtStart != null) writer.WriteElementString("PageBreakAtStart", PageBreakAtStart.ToString().ToLower());
             // Nested items are written between the page-break flags and the string members.
             ReportItems.Write(writer);
             // Empty strings are treated like null and produce no element.

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Xml;
 using RDLC;
 using Xunit;
@@ -56,6 +58,58 @@ namespace AquaLinkRG.Tests
             Assert.NotNull(root.SelectSingleNode("r:PageFooter/r:ReportItems/r:Textbox[@Name='Page']", ns));
             Assert.Equal("Data Source=lab", root.SelectSingleNode("r:DataSources/r:DataSource[@Name='Lab']/r:ConnectionProperties/r:ConnectString", ns).InnerText);
             Assert.Equal("Lab", root.SelectSingleNode("r:DataSets/r:DataSet[@Name='Records']/r:Query/r:DataSourceName", ns).InnerText);
+        }
+
+        [Fact]
+        public void Write_GivesLowercaseFlagsSizesWithUnitsAndDataParts_InAnyCulture()
+        {
+            TextboxStyle style = new TextboxStyle { FontSize = 12, LineHeight = 14, CanSort = true };
+            style.FontSize = null;
+            RDLBody body = new RDLBody(300);
+            body.ReportItems.Add(new RDLTextBox("Aw", "x", new RDLPosition(0, 0, 72, 12), style) { HideDuplicates = true });
+            body.ReportItems.Add(new RDLRectangle("Box", null, new RectangleStyle()) { PageBreakAtStart = true, PageBreakAtEnd = false });
+            TableDetails details = new TableDetails();
+            details.TableRows.Add(new TableRow { Height = 12.5, TableCells = { new TableCell(TextBox("Cell", "y")) } });
+            body.ReportItems.Add(new RDLTable("Rows", null, new TableStyle(), details, new List<TableColumn>())
+                { KeepTogether = true, PageBreakAtStart = true, PageBreakAtEnd = false });
+            RDLReport report = new RDLReport(body, 540) { DeferVariableEvaluation = true };
+            report.DataSources.Add(new DataSource("Lab") { DataSourceReference = "/Shared/Lab" });
+            DataSet dataSet = new DataSet("Records", new RDLQuery("SELECT Sample FROM Records", "Lab"));
+            dataSet.Fields.Add(new Field("Sample") { Value = "=\"***\"" });
+            report.DataSets.Add(dataSet);
+
+            StringWriter text = new StringWriter();
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { report.Write(new XmlTextWriter(text)); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(text.ToString());
+            XmlNamespaceManager ns = new XmlNamespaceManager(doc.NameTable);
+            ns.AddNamespace("r", "http://schemas.microsoft.com/sqlserver/reporting/2005/01/reportdefinition");
+            string[] expected =
+            {
+                "r:DeferVariableEvaluation", "true", "//r:Textbox[@Name='Aw']/r:HideDuplicates", "true",
+                "//r:Textbox[@Name='Aw']/r:Style/r:CanSort", "true", "//r:Textbox[@Name='Aw']/r:Style/r:LineHeight", "14pt",
+                "//r:Rectangle/r:PageBreakAtStart", "true", "//r:Rectangle/r:PageBreakAtEnd", "false",
+                "//r:Table/r:KeepTogether", "true", "//r:Table/r:PageBreakAtStart", "true", "//r:Table/r:PageBreakAtEnd", "false",
+                "//r:TableRow/r:Height", "12.5pt", "r:DataSources/r:DataSource[@Name='Lab']/r:DataSourceReference", "/Shared/Lab",
+                "r:DataSets/r:DataSet/r:Fields/r:Field[@Name='Sample']/r:Value", "=\"***\"",
+            };
+            for (int i = 0; i < expected.Length; i += 2)
+                Assert.Equal(expected[i] + " = " + expected[i + 1], expected[i] + " = " + doc.DocumentElement.SelectSingleNode(expected[i], ns)?.InnerText);
+            Assert.Null(doc.SelectSingleNode("//r:Textbox[@Name='Aw']/r:Style/r:FontSize", ns));
+        }
+
+        [Fact]
+        public void PageSetup_TurnsThePaperItHolds()
+        {
+            PageSetup a4 = new PageSetup { PageWidth = 595, PageHeight = 842, LeftMargin = 36, TopMargin = 36 };
+            a4.Orientation = PageSetup.PageOrientation.Landscape;
+            Assert.Equal(new uint[] { 842, 595, 770, 523 }, new[] { a4.PageWidth, a4.PageHeight, a4.InnerPageWidth, a4.InnerPageHeight });
+            a4.Orientation = PageSetup.PageOrientation.Portrait;
+            Assert.Equal(new uint[] { 595, 842 }, new[] { a4.PageWidth, a4.PageHeight });
         }
 
         [Fact]
