@@ -208,16 +208,16 @@ namespace Dorvinex
 
         public static void CreateDBVersionTable(SqlCeConnection connection)
         {
-            SqlCeCommand cmd = new SqlCeCommand(string.Format("CREATE TABLE {0}({1} INTEGER PRIMARY KEY NOT NULL)", Table.DBVersion, DBVersionField.VersionNumber), connection);
-            cmd.ExecuteNonQuery();
+            using (SqlCeCommand cmd = new SqlCeCommand(string.Format("CREATE TABLE {0}({1} INTEGER PRIMARY KEY NOT NULL)", Table.DBVersion, DBVersionField.VersionNumber), connection))
+                cmd.ExecuteNonQuery();
         }
 
         public static void WriteNewVersionNumber(SqlCeConnection connection, int version)
         {
             // A new row is added on every upgrade and old rows are kept. The current version is
             // read as the largest value in the table.
-            SqlCeCommand cmd = new SqlCeCommand(string.Format("INSERT INTO {0} ({1}) VALUES({2})", Table.DBVersion, DBVersionField.VersionNumber, version), connection);
-            cmd.ExecuteNonQuery();
+            using (SqlCeCommand cmd = new SqlCeCommand(string.Format("INSERT INTO {0} ({1}) VALUES({2})", Table.DBVersion, DBVersionField.VersionNumber, version), connection))
+                cmd.ExecuteNonQuery();
         }
 
         public void Update(int version)
@@ -244,11 +244,15 @@ namespace Dorvinex
                     CreateDBVersionTable(_DBConn);
                     currentVersion = 0;
                 }
+                finally
+                {
+                    cmd.Dispose();
+                }
 
                 if (currentVersion < version)
                 {
-                    // The file is copied while the connection is still open, before the first
-                    // schema change, so the .prev copy holds the state from before the upgrade.
+                    // The file is copied with the connection closed, before the first schema
+                    // change, so the .prev copy holds the state from before the upgrade.
                     Backup(currentVersion);
 
                     int finalVersion = currentVersion;
@@ -289,8 +293,11 @@ namespace Dorvinex
         {
             var dataSource = _DBConn.DataSource;
             // The backup is written next to the database file with ".prev" added to its name, and
-            // any earlier backup is overwritten.
+            // any earlier backup is overwritten. The connection is closed for the copy, so the file
+            // is complete and not held open, and opened again for the upgrade.
+            _DBConn.Close();
             System.IO.File.Copy(dataSource, dataSource + ".prev", true);
+            _DBConn.Open();
         }
     }
 }

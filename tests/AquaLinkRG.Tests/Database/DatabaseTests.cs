@@ -224,6 +224,24 @@ namespace AquaLinkRG.Tests
 
             Assert.False(File.Exists(DbPath + ".prev"));
             Assert.Equal(2, Scalar("SELECT COUNT(*) FROM DBVersion"));
+            // The added column is NOT NULL, as in a new database.
+            Assert.Throws<SqlCeException>(() => Execute("INSERT INTO SoftwareUser (SoftwareUserName, IsAdministrator, AllowUpdateModels) VALUES ('amy', 0, NULL)"));
+        }
+
+        [Fact]
+        public void UpdaterKeepsTheCreationTimesOfAnUnversionedDatabase()
+        {
+            Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AquaLinkRGSchema.sql")) +
+                "DROP TABLE DBVersion; DROP TABLE MCEquation;" +
+                "CREATE TABLE MCEquation (MCEquationID INTEGER NOT NULL PRIMARY KEY, Name NVARCHAR(100) NOT NULL, Type NVARCHAR(100) NOT NULL, CreatedDateTime DATETIME);" +
+                "INSERT INTO MCEquation VALUES (1, 'Oats', 'GAB', '2020-05-06 07:08:09'); INSERT INTO MCEquation VALUES (2, 'Oats', 'GAB', '2021-05-06 07:08:09');");
+
+            // SQLite stops at the first statement only SQL Server Compact speaks (adding two
+            // columns at once); the steps before it stay done.
+            try { new AquaLinkRG_DBUpdater(AquaLinkRGDB.GetConnectionString(DbPath, null), _Log).Update(3); }
+            catch (DBUpdaterException) { }
+
+            Assert.Equal(new DateTime(2021, 5, 6, 7, 8, 9), Scalar("SELECT CreatedDateTime FROM MCEquation WHERE MCEquationID = 2"));
         }
     }
 }

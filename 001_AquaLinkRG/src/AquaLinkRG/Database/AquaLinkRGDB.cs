@@ -175,6 +175,7 @@ namespace AquaLinkRG.Database
         /// </summary>
         public void FillDatabase(string testName)
         {
+            StreamReader sr = null;
             try
             {
                 _DBConn.Open();
@@ -194,7 +195,7 @@ namespace AquaLinkRG.Database
                     var path = Path.Combine(folder, name + ".csv");
                     if (!File.Exists(path)) continue;
 
-                    var sr = new StreamReader(path);
+                    sr = new StreamReader(path);
                     // The first line supplies the column names in order; an empty file gives a
                     // null here and ends the load through the catch.
                     var col = sr.ReadLine().Split(',');
@@ -232,6 +233,8 @@ namespace AquaLinkRG.Database
             }
             finally
             {
+                if (sr != null)
+                    sr.Dispose();
                 _DBConn.Close();
             }
         }

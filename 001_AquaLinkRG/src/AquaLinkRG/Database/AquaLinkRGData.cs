@@ -280,14 +280,14 @@ namespace AquaLinkRG.Database
                         eq.Coef1 = bet.Mo;
                         break;
                 }
-                // Argument and constraint errors from the add are swallowed. The new row is still
+                // Argument and constraint errors from the add are swallowed. Null is then
                 // returned, and the database update below still runs.
                 try
                 {
                     MCEquation.AddMCEquationRow(eq);
                 }
-                catch (ArgumentException) { }
-                catch (ConstraintException) { }
+                catch (ArgumentException) { existingRow = null; }
+                catch (ConstraintException) { existingRow = null; }
                 catch { throw; }
             }
 
@@ -306,8 +306,8 @@ namespace AquaLinkRG.Database
             int added = 0;
             foreach (MSIModel model in models)
             {
-                // AddMCEquation returns either the found row or the new row, so every model
-                // enumerated is counted here.
+                // AddMCEquation returns the found row or the new row, or null when the new row
+                // could not be added, so only the models found or added are counted here.
                 if (AddMCEquation(model, unremoveRemoved) != null)
                     added++;
             }
@@ -398,10 +398,10 @@ namespace AquaLinkRG.Database
 
             try
             {
-                // GetChanges returns null when no row is in the Unchanged or Added state. That is
-                // the case when the table is empty or every row is Modified or Deleted.
+                // GetChanges returns null when no row is in the Unchanged, Added or Modified state.
+                // That is the case when the table is empty or every row is Deleted.
                 AquaLinkRGDataSet.DeviceMCEquationDataTable tmp = (AquaLinkRGDataSet.DeviceMCEquationDataTable)
-                    DeviceMCEquation.GetChanges(DataRowState.Unchanged | DataRowState.Added);
+                    DeviceMCEquation.GetChanges(DataRowState.Unchanged | DataRowState.Added | DataRowState.Modified);
 
                 if (tmp == null)
                 {
@@ -413,8 +413,7 @@ namespace AquaLinkRG.Database
                         if (DeviceMCEquation.Rows.Count == deleted.Rows.Count)
                             return new List<AquaLinkRGDataSet.MCEquationRow>(); // No entries!
                     }
-                    // Otherwise the whole table is joined, which includes Modified rows but also
-                    // any Deleted ones.
+                    // Otherwise the table is empty and is joined as it is.
                     tmp = DeviceMCEquation; // For LINQ to work
                 }
                 var results = from M in MCEquation.AsEnumerable()
@@ -607,15 +606,17 @@ namespace AquaLinkRG.Database
                     {
                         this._Log.Error("Due to the ex: " + ex.Message
                             + ", the following record could not be stored to the database.\n" + rd.ToString());
+                        continue;
                     }
                     catch (ConstraintException ex)
                     {
                         this._Log.Error("Due to the ex: " + ex.Message
                             + ", the following record could not be stored to the database.\n" + rd.ToString());
+                        continue;
                     }
 
                     // Records whose add or update hit an argument or constraint error are logged
-                    // above and still reach this count.
+                    // above and skipped, so they do not reach this count.
                     added++;
                 }
                 catch (Exception ex)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Dorvinex;
 
 namespace AquaLinkRG.Database
@@ -168,10 +169,16 @@ namespace AquaLinkRG.Database
                     _Log.Warning(e.Message);
                 }
 
+                var created = new List<object[]>();
                 try  // MCEquation DROP COLUMN CreatedDateTime
                 {
                     // CreatedDateTime is dropped and added again so it ends up NOT NULL with a
-                    // default. A drop-restricted error leaves the column as it is.
+                    // default; the creation times are read first and written back below. A
+                    // drop-restricted error leaves the column as it is.
+                    cmd.CommandText = $"SELECT {MCEquationField.MCEquationID}, {MCEquationField.CreatedDateTime} FROM {Table.MCEquation} WHERE {MCEquationField.CreatedDateTime} IS NOT NULL";
+                    using (var reader = cmd.ExecuteReader())
+                        while (reader.Read())
+                            created.Add(new[] { reader[0], reader[1] });
                     cmd.CommandText = $"ALTER TABLE {Table.MCEquation} DROP COLUMN {MCEquationField.CreatedDateTime}";
                     cmd.ExecuteNonQuery();
                 }
@@ -184,11 +191,19 @@ namespace AquaLinkRG.Database
 
                 try  // MCEquation ADD COLUMN CreatedDateTime
                 {
-                    // DEFAULT 0 lets NOT NULL apply to rows that already exist; they get the zero
-                    // date-time. Rows that share Name and Type then share that date, so the new
-                    // three-column key can clash on them.
+                    // DEFAULT 0 lets NOT NULL apply to rows that already exist; each then gets its
+                    // creation time back, and a row that had none keeps the zero date-time.
                     cmd.CommandText = $"ALTER TABLE {Table.MCEquation} ADD {MCEquationField.CreatedDateTime} DATETIME DEFAULT 0 NOT NULL";
                     cmd.ExecuteNonQuery();
+                    cmd.CommandText = $"UPDATE {Table.MCEquation} SET {MCEquationField.CreatedDateTime} = @created WHERE {MCEquationField.MCEquationID} = @id";
+                    foreach (object[] row in created)
+                    {
+                        cmd.Parameters.Clear();
+                        cmd.Parameters.AddWithValue("@id", row[0]);
+                        cmd.Parameters.AddWithValue("@created", row[1]);
+                        cmd.ExecuteNonQuery();
+                    }
+                    cmd.Parameters.Clear();
                 }
                 catch (System.Data.SqlServerCe.SqlCeException e)
                 {
@@ -265,7 +280,7 @@ namespace AquaLinkRG.Database
                 {
                     // Existing users get 0, so after the upgrade no one may update models until
                     // this is granted.
-                    cmd.CommandText = $"ALTER TABLE {Table.SoftwareUser} ADD {SoftwareUserField.AllowUpdateModels} BIT DEFAULT 0";
+                    cmd.CommandText = $"ALTER TABLE {Table.SoftwareUser} ADD {SoftwareUserField.AllowUpdateModels} BIT DEFAULT 0 NOT NULL";
                     cmd.ExecuteNonQuery();
                 }
                 catch (System.Data.SqlServerCe.SqlCeException e)
