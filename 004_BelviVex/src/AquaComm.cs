@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO.Ports;
 using System.Runtime.CompilerServices;
 #if PocketPC
@@ -16,7 +17,7 @@ namespace BelviVex
         [MethodImpl(MethodImplOptions.Synchronized)]
         public override void SendStandardCommand(string command, bool retry)
         {
-            for (int i = 0; i < MaxNumRetries; i++)
+            for (int i = 0; i < Math.Max(MaxNumRetries, 1); i++)
             {
                 try
                 {
@@ -168,7 +169,7 @@ namespace BelviVex
 
         public void SetWtOffset(double wtoffset)
         {
-            SendStandardCommand("set -wtoffset " + wtoffset, true);
+            SendStandardCommand("set -wtoffset " + wtoffset.ToString(CultureInfo.InvariantCulture), true);
         }
 
         public double GetWtFactory()
@@ -178,7 +179,7 @@ namespace BelviVex
 
         public void SetWtFactory(double wtfactory)
         {
-            SendStandardCommand("set -wtfactory " + wtfactory, true);
+            SendStandardCommand("set -wtfactory " + wtfactory.ToString(CultureInfo.InvariantCulture), true);
         }
 
         public string GetPloffset()
@@ -269,7 +270,7 @@ namespace BelviVex
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void EraseWithConfirm(uint? rid)
         {
-            for (int i = 0; i < MaxNumRetries; i++)
+            for (int i = 0; i < Math.Max(MaxNumRetries, 1); i++)
             {
                 try
                 {
@@ -311,7 +312,7 @@ namespace BelviVex
 
         public void SetP1Offset(float p1offset)
         {
-            SendStandardCommand("set -p1offset " + p1offset, true);
+            SendStandardCommand("set -p1offset " + p1offset.ToString(CultureInfo.InvariantCulture), true);
         }
 
         public float GetP1Offset()
@@ -341,7 +342,7 @@ namespace BelviVex
 
         public void SetPValue(uint pNum, double value)
         {
-            SendStandardCommand(string.Format("set -p{0} {1}", pNum, value), true);
+            SendStandardCommand(string.Format(CultureInfo.InvariantCulture, "set -p{0} {1}", pNum, value), true);
         }
 
         public double GetPValue(uint pNum)
@@ -356,7 +357,7 @@ namespace BelviVex
                 string parameters = "set -p";
                 foreach (var value in values)
                 {
-                    parameters += " " + value;
+                    parameters += " " + value.ToString(CultureInfo.InvariantCulture);
                 }
 
                 SendStandardCommand(parameters, false);

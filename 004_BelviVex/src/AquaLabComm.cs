@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Dorvinex;
 using System.IO.Ports;
 using System.Runtime.CompilerServices;
@@ -209,7 +210,7 @@ namespace BelviVex
         public void SetTemperature(float temperature)
         {
             if (RangeChecker.InRange(temperature, 15.0f, 50.0f))
-                SendStandardCommand("set -temp " + temperature, true);
+                SendStandardCommand("set -temp " + temperature.ToString(CultureInfo.InvariantCulture), true);
         }
 
         /// <summary>
@@ -348,7 +349,7 @@ namespace BelviVex
         public void SetTolerance(float tolerance)
         {
             if (RangeChecker.InRange(tolerance, 0.5f, 4.0f))
-                SendStandardCommand("set -tolerance " + tolerance, true);
+                SendStandardCommand("set -tolerance " + tolerance.ToString(CultureInfo.InvariantCulture), true);
         }
 
         public float GetTempDt()
@@ -359,7 +360,7 @@ namespace BelviVex
         public void SetTempDt(float dt)
         {
             if (RangeChecker.InRange(dt, -4.0f, 4.0f))
-                SendStandardCommand("set -dt " + dt, true);
+                SendStandardCommand("set -dt " + dt.ToString(CultureInfo.InvariantCulture), true);
         }
 
         public uint GetPID()
@@ -369,7 +370,7 @@ namespace BelviVex
 
         public void SetPID(uint pid)
         {
-            SendStandardCommand("set pid " + pid, true);
+            SendStandardCommand("set -pid " + pid, true);
         }
 
         public float GetPvoffset()
@@ -379,7 +380,7 @@ namespace BelviVex
 
         public void SetPvoffset(float pvoffset)
         {
-            SendStandardCommand("set -pvoffset " + pvoffset, true);
+            SendStandardCommand("set -pvoffset " + pvoffset.ToString(CultureInfo.InvariantCulture), true);
         }
 
         public float[] Scan()
@@ -390,7 +391,7 @@ namespace BelviVex
 
         public void SetPVValue(uint pNum, double value)
         {
-            SendStandardCommand(string.Format("set -pv{0} {1}", pNum, value), true);
+            SendStandardCommand(string.Format(CultureInfo.InvariantCulture, "set -pv{0} {1}", pNum, value), true);
         }
 
         public double GetPVValue(uint pNum)
@@ -405,7 +406,7 @@ namespace BelviVex
                 string parameters = "set -pv";
                 foreach (var value in values)
                 {
-                    parameters += " " + value;
+                    parameters += " " + value.ToString(CultureInfo.InvariantCulture);
                 }
 
                 SendStandardCommand(parameters, true);
@@ -591,7 +592,7 @@ namespace BelviVex
         {
             string command = "login " + password;
             if (mode.HasValue)
-                command += mode;
+                command += " " + mode;
             SendStandardCommand(command, true);
         }
 
@@ -604,7 +605,7 @@ namespace BelviVex
 
         public void CalP3(float delta1, float delta2)
         {
-            SendStandardCommand(string.Format(
+            SendStandardCommand(string.Format(CultureInfo.InvariantCulture,
                 "cal -p3 {0} {1}", delta1, delta2), true);
         }
 
@@ -616,7 +617,7 @@ namespace BelviVex
 
         public void Cal(float std1, float std2, float std3, float std4)
         {
-            SendStandardCommand(string.Format("cal {0} {1} {2} {3}",
+            SendStandardCommand(string.Format(CultureInfo.InvariantCulture, "cal {0} {1} {2} {3}",
                 std1, std2, std3, std4), true);
         }
 
@@ -725,7 +726,7 @@ namespace BelviVex
 
         public void SetVolatilePValue(uint pNum, double value)
         {
-            SendStandardCommand(string.Format("set -pv{0} {1}", pNum, value), true);
+            SendStandardCommand(string.Format(CultureInfo.InvariantCulture, "set -pv{0} {1}", pNum, value), true);
         }
 
         public double GetVolatilePValue(uint pNum)
@@ -740,7 +741,7 @@ namespace BelviVex
                 string parameters = "set -pv";
                 foreach (var value in values)
                 {
-                    parameters += " " + value;
+                    parameters += " " + value.ToString(CultureInfo.InvariantCulture);
                 }
 
                 SendStandardCommand(parameters, true);
@@ -759,7 +760,7 @@ namespace BelviVex
 
         public void SetVolatileP1Offset(float p1offset)
         {
-            SendStandardCommand("set -p1offset " + p1offset, true);
+            SendStandardCommand("set -p1offset " + p1offset.ToString(CultureInfo.InvariantCulture), true);
         }
 
         public float GetVolatileP1Offset()
@@ -775,7 +776,7 @@ namespace BelviVex
         public void SetHysteresisCorrection(float hadj)
         {
             if (RangeChecker.InRange(hadj, -10f, 10f))
-                SendStandardCommand("set -hadj " + hadj, true);
+                SendStandardCommand("set -hadj " + hadj.ToString(CultureInfo.InvariantCulture), true);
         }
 
         public Sensor GetSensor()
@@ -801,11 +802,11 @@ namespace BelviVex
             // Remember, the name must not contain any spaces.  That will break the device
             if (name.Length > 20)
                 name = name.Remove(20);
-            string parameters = string.Format(
+            string parameters = string.Format(CultureInfo.InvariantCulture,
                 "set -eqn {0} {1} {2} {3} {4}",
                 index, name, type, aldatorDateTime, temperature);
             for (int i = 0; i < coefs.Length; i++)
-                parameters += " " + coefs[i];
+                parameters += " " + coefs[i].ToString(CultureInfo.InvariantCulture);
             SendStandardCommand(parameters, true);
         }
 
@@ -882,9 +883,9 @@ namespace BelviVex
                             this, command, lines, null);
 
                     GABModel gabmodel = new GABModel();
-                    gabmodel.C1 = double.Parse(parms[4]);
-                    gabmodel.Mo = double.Parse(parms[5]);
-                    gabmodel.K = double.Parse(parms[6]);
+                    gabmodel.C1 = double.Parse(parms[4], CultureInfo.InvariantCulture);
+                    gabmodel.Mo = double.Parse(parms[5], CultureInfo.InvariantCulture);
+                    gabmodel.K = double.Parse(parms[6], CultureInfo.InvariantCulture);
 
                     result = gabmodel;
                     break;
@@ -895,18 +896,18 @@ namespace BelviVex
                             this, command, lines, null);
 
                     DLPModel dlpmodel = new DLPModel();
-                    dlpmodel.B0 = double.Parse(parms[4]);
-                    dlpmodel.B1 = double.Parse(parms[5]);
-                    dlpmodel.B2 = double.Parse(parms[6]);
-                    dlpmodel.B3 = double.Parse(parms[7]);
+                    dlpmodel.B0 = double.Parse(parms[4], CultureInfo.InvariantCulture);
+                    dlpmodel.B1 = double.Parse(parms[5], CultureInfo.InvariantCulture);
+                    dlpmodel.B2 = double.Parse(parms[6], CultureInfo.InvariantCulture);
+                    dlpmodel.B3 = double.Parse(parms[7], CultureInfo.InvariantCulture);
 
                     result = dlpmodel;
                     break;
 
                 case 1:
                     BETModel betmodel = new BETModel();
-                    betmodel.C = double.Parse(parms[4]);
-                    betmodel.Mo = double.Parse(parms[5]);
+                    betmodel.C = double.Parse(parms[4], CultureInfo.InvariantCulture);
+                    betmodel.Mo = double.Parse(parms[5], CultureInfo.InvariantCulture);
 
                     result = betmodel;
                     break;
@@ -917,7 +918,7 @@ namespace BelviVex
 
             result.Name = AquaLabString.ConvertStringForUnicode(parms[0]);
             result.Created = Dorvinex.DecaTime.GetDotNetTime(uint.Parse(parms[2]));
-            result.Temperature = double.Parse(parms[3]);
+            result.Temperature = double.Parse(parms[3], CultureInfo.InvariantCulture);
 
             return result;
         }

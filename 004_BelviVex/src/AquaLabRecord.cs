@@ -1,6 +1,7 @@
 using MoistureSorptionIsotherm;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace BelviVex { 
     /// <summary>
@@ -103,11 +104,11 @@ namespace BelviVex {
                 aqualabRecord.EventInfo = (EventTypes)(eventInfo);
                 if(!hasCalibrationEventOnly) {
                     aqualabRecord.WaterActivity = 0f;
-                    aqualabRecord.WaterActivity = float.Parse(recP[i++]);
+                    aqualabRecord.WaterActivity = float.Parse(recP[i++], CultureInfo.InvariantCulture);
                     aqualabRecord.SampleTemp = 0f;
-                    aqualabRecord.SampleTemp = float.Parse(recP[i++]);
+                    aqualabRecord.SampleTemp = float.Parse(recP[i++], CultureInfo.InvariantCulture);
                     aqualabRecord.Duration = 0f;
-                    aqualabRecord.Duration = float.Parse(recP[i++]);
+                    aqualabRecord.Duration = float.Parse(recP[i++], CultureInfo.InvariantCulture);
                     aqualabRecord.Annotation = AquaLabString.ConvertStringForUnicode(recP[i++]);
                     if(aqualabRecord.RecordType == RecordTypes.CALIBRATION)
                         aqualabRecord.Annotation = "New Aw: " + aqualabRecord.Annotation;
@@ -115,7 +116,7 @@ namespace BelviVex {
                     // More than eight fields means model data follows; every field left after the
                     // equation type is read as a coefficient.
                     if(recP.Length > 8) {
-                        fltModelName = float.Parse(recP[i++]);
+                        fltModelName = float.Parse(recP[i++], CultureInfo.InvariantCulture);
                         // A moisture value of -1 is the device's marker for none, so
                         // MoistureContent stays null.
                         if(fltModelName != -1f)
@@ -125,7 +126,7 @@ namespace BelviVex {
                         aqualabRecord.EquationType = (MSIEquationType)(uint.Parse(recP[i++]));
                         aqualabRecord.EquationCoefs = new float[recP.Length - i];
                         for(j = 0; j < aqualabRecord.EquationCoefs.Length; j++)
-                            aqualabRecord.EquationCoefs[j] = float.Parse(recP[i++]);
+                            aqualabRecord.EquationCoefs[j] = float.Parse(recP[i++], CultureInfo.InvariantCulture);
                     }
                 } else {
                     switch(aqualabRecord.EventInfo) {

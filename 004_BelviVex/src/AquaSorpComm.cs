@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using Dorvinex;
 
@@ -143,9 +144,8 @@ namespace BelviVex
         [MethodImpl(MethodImplOptions.Synchronized)]
         public override void SendStandardCommand(string command, bool retry)
         {
-            // Runs at least once only when MaxNumRetries is positive; with zero the loop body
-            // never runs and nothing is sent.
-            for (int i = 0; i < MaxNumRetries; i++)
+            // Runs at least once; with MaxNumRetries at zero the one attempt is not retried.
+            for (int i = 0; i < Math.Max(MaxNumRetries, 1); i++)
             {
                 try
                 {
@@ -251,6 +251,7 @@ namespace BelviVex
             }
             catch (IncompatibleDeviceException)
             {
+                IsConnected = false;
                 // Rethrown as is so callers can tell a wrong device from a communication failure,
                 // which is wrapped below.
                 throw;
@@ -351,9 +352,8 @@ namespace BelviVex
         /// <returns></returns>
         public void SetStage(double minAW, double maxAW, double adsorpFlowRate, double desorpFlowRate)
         {
-            // Numbers are formatted with the current culture, so a comma decimal separator would
-            // change the text sent.
-            this.SendStandardCommand(string.Format("set -stage {0} {1} {2} {3}",
+            // Numbers are formatted with a decimal point whatever the current culture.
+            this.SendStandardCommand(string.Format(CultureInfo.InvariantCulture, "set -stage {0} {1} {2} {3}",
                 minAW, maxAW, adsorpFlowRate, desorpFlowRate), true);
         }
 
@@ -399,7 +399,7 @@ namespace BelviVex
         /// <param name="maintainTempAfterTest">if set to <c>true</c> [maintain temp after test].</param>
         public void SetTemp(double temperature, bool? maintainTempAfterTest)
         {
-            string command = "set -temp " + temperature;
+            string command = "set -temp " + temperature.ToString(CultureInfo.InvariantCulture);
             // When null the maintain flag is left out entirely, so the device keeps its current
             // setting.
             if (maintainTempAfterTest != null)
@@ -423,7 +423,7 @@ namespace BelviVex
 
             // TryParse leaves 0 in the field on a bad value instead of throwing; a reply with
             // fewer than two words throws IndexOutOfRangeException at words[1].
-            Double.TryParse(words[0], out temperature.Target);
+            Double.TryParse(words[0], NumberStyles.Float, CultureInfo.InvariantCulture, out temperature.Target);
 
             temperature.MaintainTemp = words[1] == "1";
 
@@ -474,7 +474,8 @@ namespace BelviVex
         /// <param name="name">The name.></param>
         public void SetExperimentName(string name)
         {
-            // Only spaces trigger quoting; quotes inside the name are not escaped here.
+            // Only spaces trigger quoting; quotes inside the name get a backslash.
+            name = name.Replace("\"", "\\\"");
             if (name.Contains(" "))
             {
                 name = "\"" + name + "\"";
@@ -547,9 +548,8 @@ namespace BelviVex
             double[][] calibrationString = new double[response.Count][];
             for (int i = 0; i < response.Count; ++i)
             {
-                // Commas are replaced by the digit 0 before splitting on spaces, so a comma inside
-                // a value changes its digits rather than separating values.
-                calibrationString[i] = ContainerConverter.ToDoubleArray(response[i].Replace(',', '0').Split(' '));
+                // Commas separate values like spaces do.
+                calibrationString[i] = ContainerConverter.ToDoubleArray(response[i].Replace(',', ' ').Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
             }
             return calibrationString;
         }
@@ -590,7 +590,7 @@ namespace BelviVex
         /// <returns></returns>
         public void SetMCcalc(double moistureContent)
         {
-            this.SendStandardCommand("set -mccalc " + moistureContent, true);
+            this.SendStandardCommand("set -mccalc " + moistureContent.ToString(CultureInfo.InvariantCulture), true);
         }
 
         /// <summary>
@@ -613,7 +613,7 @@ namespace BelviVex
         /// <param name="weight">The weight.</param>
         public void SetWtCal(double weight)
         {
-            this.SendStandardCommand("set -wtcal " + weight, true);
+            this.SendStandardCommand("set -wtcal " + weight.ToString(CultureInfo.InvariantCulture), true);
         }
 
         public double GetWtCal()
@@ -627,7 +627,7 @@ namespace BelviVex
         /// <param name="minutes">The minutes.</param>
         public void SetScaleEQTime(double minutes)
         {
-            this.SendStandardCommand("set -eq " + minutes, true);
+            this.SendStandardCommand("set -eq " + minutes.ToString(CultureInfo.InvariantCulture), true);
         }
 
         /// <summary>
@@ -988,7 +988,7 @@ namespace BelviVex
         /// </summary>
         public void CalibrateP1(double knownAw)
         {
-            this.SendStandardCommand(string.Format("cal -p1 {0}", knownAw), true);
+            this.SendStandardCommand(string.Format(CultureInfo.InvariantCulture, "cal -p1 {0}", knownAw), true);
         }
         
         /// <summary>
@@ -1000,13 +1000,13 @@ namespace BelviVex
         {
             // With no weight, the bare "cal -s" form is sent; the expected prompt must match
             // exactly, and no retry is made.
-            this.SendCommandCheckResponse(weight == null ? "cal -s" : string.Format("cal -s {0}", weight),
+            this.SendCommandCheckResponse(weight == null ? "cal -s" : string.Format(CultureInfo.InvariantCulture, "cal -s {0}", weight),
                 false, "Remove any items from the scale platform. [2=OK],3=ESC]");
         }
 
         public void CalibrateWt(double? wtStandard)
         {
-            string command = wtStandard == null ? "cal -wt" : string.Format("cal -wt {0}", wtStandard);
+            string command = wtStandard == null ? "cal -wt" : string.Format(CultureInfo.InvariantCulture, "cal -wt {0}", wtStandard);
             this.SendStandardCommand(command, true);
         }
 
@@ -1069,18 +1069,18 @@ namespace BelviVex
             // Each TryParse leaves 0 in the field on a bad value instead of throwing.
             UInt32.TryParse(words[0], out record.DecaSeconds);
             
-            Double.TryParse(words[1], out record.Aw);
+            Double.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out record.Aw);
             
-            Double.TryParse(words[2], out record.weight);
+            Double.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out record.weight);
             
-            Double.TryParse(words[3], out record.FlowRate);
+            Double.TryParse(words[3], NumberStyles.Float, CultureInfo.InvariantCulture, out record.FlowRate);
             
             record.IsAdsorption = words[4] == "1";
             
             uint flags;
             UInt32.TryParse(words[5], out flags);
 
-            Double.TryParse(words[6], out record.SampleTemp);
+            Double.TryParse(words[6], NumberStyles.Float, CultureInfo.InvariantCulture, out record.SampleTemp);
 
             // Bits are read from 1 upward; the shift inside each test moves to the next bit before
             // masking, e.g. flags 5 sets MSP430Reset and SettingsChanged.
@@ -1187,13 +1187,13 @@ namespace BelviVex
                 errorMessage = "Parameter ";
                 // Tests bits 1, 2, 4 ... 128 in turn; each set bit appends one number to the
                 // message.
-                for (uint i = 0x01; i < 0xFF; i <<= 1)
+                for (uint i = 0x01, parameter = 1; i < 0xFF; i <<= 1, parameter++)
                 {
-                    // The number appended is (bit >> 1) + 1, so bits 1, 2, 4, 8 give 1, 2, 3, 5;
+                    // The number appended is the bit's position, so bits 1, 2, 4, 8 give 1, 2, 3, 4;
                     // several set bits run together with no separator, e.g. 3 gives "Parameter 12
                     // is invalid.".
                     if ((errorCode & i) == i)
-                        errorMessage += ((i >> 1) + 1).ToString();
+                        errorMessage += parameter.ToString();
                 }
 
                 return errorMessage + " is invalid.";

@@ -200,8 +200,8 @@ namespace BelviVex
 
         /// <summary>
         /// Number of attempts, not extra retries. At 1, a failed call is wrapped in
-        /// RetryFailedException after the single attempt. At 0, the retry loops never run: methods
-        /// that return values hand back their defaults, and void commands send nothing.
+        /// RetryFailedException after the single attempt. At 0, the single attempt is made and its
+        /// failure is thrown unwrapped.
         /// </summary>
         public int MaxNumRetries = 1;
 
@@ -241,7 +241,7 @@ namespace BelviVex
                 // Sends an empty line and waits for the prompt. Any failure, including an
                 // exhausted retry, ends up as LostConnectionException and marks the device
                 // disconnected.
-                for (int i = 0; i < MaxNumRetries; i++)
+                for (int i = 0; i < Math.Max(MaxNumRetries, 1); i++)
                 {
                     try
                     {
@@ -253,8 +253,6 @@ namespace BelviVex
                     {
                         if (i >= MaxNumRetries - 1)
                         {
-                            // Unreachable with a zero count, because the loop body never runs
-                            // then.
                             if (MaxNumRetries == 0)
                             {
                                 throw;
@@ -429,7 +427,7 @@ namespace BelviVex
 
             // Retries the whole exchange, including the parse, so a garbled reply is asked for
             // again rather than failing at once.
-            for (int i = 0; i < MaxNumRetries; i++)
+            for (int i = 0; i < Math.Max(MaxNumRetries, 1); i++)
             {
                 try
                 {
@@ -476,7 +474,6 @@ namespace BelviVex
                     }
                 }
             }
-            // A zero retry count skips the loop and returns an empty Version.
             return version;
         }
 
@@ -560,7 +557,7 @@ namespace BelviVex
         {
             // Only the device's "OK", which still comes at the old rate, is read before the local
             // rate changes. No prompt is read afterwards, because it arrives at the new rate.
-            for (int i = 0; i < MaxNumRetries; i++)
+            for (int i = 0; i < Math.Max(MaxNumRetries, 1); i++)
             {
                 try
                 {
@@ -796,7 +793,7 @@ namespace BelviVex
         {
             int index = -1;
 
-            for (int i = 0; i < MaxNumRetries; i++)
+            for (int i = 0; i < Math.Max(MaxNumRetries, 1); i++)
             {
                 try
                 {
@@ -859,7 +856,7 @@ namespace BelviVex
         public int SendCommandGetInt(string command, bool retry)
         {
             int response = 0;
-            for (int i = 0; i < MaxNumRetries; i++)
+            for (int i = 0; i < Math.Max(MaxNumRetries, 1); i++)
             {
                 try
                 {
@@ -907,7 +904,7 @@ namespace BelviVex
         public uint SendCommandGetUint(string command, bool retry)
         {
             uint response = 0;
-            for (int i = 0; i < MaxNumRetries; i++)
+            for (int i = 0; i < Math.Max(MaxNumRetries, 1); i++)
             {
                 try
                 {
@@ -953,7 +950,7 @@ namespace BelviVex
         public float SendCommandGetFloat(string command, bool retry)
         {
             float response = 0;
-            for (int i = 0; i < MaxNumRetries; i++)
+            for (int i = 0; i < Math.Max(MaxNumRetries, 1); i++)
             {
                 try
                 {
@@ -961,9 +958,8 @@ namespace BelviVex
                     try
                     {
                         responseString = SendCommandGetLine(command, false);
-                        // Uses the current culture's decimal separator. Under a comma-decimal
-                        // culture, "1.5" is not read as 1.5.
-                        response = float.Parse(responseString);
+                        // Read with a decimal point whatever the current culture.
+                        response = float.Parse(responseString, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch (ErrorResponseException)
                     {
@@ -1015,7 +1011,7 @@ namespace BelviVex
         public string SendCommandGetLine(string command, bool retry)
         {
             string response = String.Empty;
-            for (int i = 0; i < MaxNumRetries; i++)
+            for (int i = 0; i < Math.Max(MaxNumRetries, 1); i++)
             {
                 try
                 {

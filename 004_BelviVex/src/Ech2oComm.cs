@@ -106,7 +106,7 @@ namespace BelviVex
         /// <exception cref="RetryFailedException"> If the command failed to receive "OK" and </exception>
         public override void SendStandardCommand(string command, bool retry)
         {
-            for (int i = 0; i < MaxNumRetries; i++)
+            for (int i = 0; i < Math.Max(MaxNumRetries, 1); i++)
             {
                 try
                 {

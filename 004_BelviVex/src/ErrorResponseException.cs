@@ -17,7 +17,7 @@ namespace BelviVex {
         public ErrorResponseException(string command, Exception innerException, bool log) : this(null, command, innerException, log) { }
         public ErrorResponseException(object source, string command, Exception innerException) : this(source, command, innerException, false) { }
         public ErrorResponseException(object source, string command, Exception innerException, bool log)
-            : base(source, GetMessage(command), innerException, log) {}
+            : base(source, GetMessage(command), innerException, log) { Command = command; }
 
         /// <summary>
         /// Example: "get -rch" gives "The command 'get -rch' returned ERROR".

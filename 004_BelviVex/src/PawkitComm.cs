@@ -36,7 +36,7 @@ namespace BelviVex {
         }
 
         /// <summary>
-        /// Only clears the flag; this method never closes the serial port.
+        /// Clearing the flag also closes the serial port.
         /// </summary>
         public override void Disconnect() {
             if(!IsConnected) return;
@@ -46,9 +46,8 @@ namespace BelviVex {
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes"),
         SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
         public override void SendStandardCommand(string command, bool retry) {
-            // With MaxNumRetries at zero the loop body never runs, so the command is not sent at
-            // all.
-            for(int retryNum = 0; retryNum < MaxNumRetries; retryNum++) {
+            // With MaxNumRetries at zero the command is sent once and not retried.
+            for(int retryNum = 0; retryNum < Math.Max(MaxNumRetries, 1); retryNum++) {
                 try {
                     var line = SendCommandGetLine(command, false);
                     

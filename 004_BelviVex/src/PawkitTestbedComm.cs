@@ -48,7 +48,7 @@ namespace BelviVex
         }
 
         /// <summary>
-        /// Only clears the flag; the serial port stays open.
+        /// Clearing the flag also closes the serial port.
         /// </summary>
         public override void Disconnect()
         {
@@ -61,8 +61,8 @@ namespace BelviVex
 
         public override void SendStandardCommand(string command, bool retry)
         {
-            // With MaxNumRetries at zero, the command is never sent and no error is raised.
-            for (int i = 0; i < MaxNumRetries; i++)
+            // With MaxNumRetries at zero, the command is sent once and its failure is thrown.
+            for (int i = 0; i < Math.Max(MaxNumRetries, 1); i++)
             {
                 try
                 {

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using BelviVex;
 using MoistureSorptionIsotherm;
 using Xunit;
@@ -120,14 +122,21 @@ namespace AquaLinkRG.Tests
         {
             using (var instrument = Start())
             using (var comm = Connect(instrument))
+            {
                 Assert.Contains("get -eqn 5", Assert.Throws<ErrorResponseException>(() => comm.GetEquation(5)).Message);
+                Assert.Equal("get -eqn 5", Assert.Throws<ErrorResponseException>(() => comm.GetEquation(5)).Command);
+                // No retries still sends the command once.
+                comm.MaxNumRetries = 0;
+                Assert.Equal("set -lang 9", Assert.Throws<ErrorResponseException>(() => comm.SetLang(9)).Command);
+                Assert.Throws<ErrorResponseException>(() => comm.EraseWithConfirm(null));
+            }
         }
 
         [Fact]
         public void Settings_AreSentInTheFormTheDeviceReads()
         {
             using (var instrument = Start(">get -lang", "2", ">set -lang 3", "OK", ">set -tolerance 1.5", "OK",
-                ">post -init", "Code Good!", ">post", "Code Corrupt!"))
+                ">post -init", "Code Good!", ">post", "Code Corrupt!", ">login secret 3", "OK", ">set -pid 7", "OK"))
             using (var comm = Connect(instrument))
             {
                 Assert.Equal(2, comm.GetLang());
@@ -135,6 +144,30 @@ namespace AquaLinkRG.Tests
                 comm.SetTolerance(1.5f);
                 Assert.True(comm.IsFirmwareGood(true));
                 Assert.False(comm.IsFirmwareGood(false));
+                comm.Login("secret", 3);
+                comm.SetPID(7);
+            }
+        }
+
+        [Fact]
+        public void Numbers_KeepTheirDecimalPointUnderACommaCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var instrument = Start(new[] { ">set -temp 25.5", "OK", ">set -wtoffset 0.25", "OK", ">dump -all 1" }
+                    .Concat(Package("1,757000000,,0,0.5012,25.01,300,Apple_pie")).Concat(new[] { ">dump -write", "0 0" }).ToArray()))
+                using (var comm = Connect(instrument))
+                {
+                    comm.SetTemperature(25.5f);
+                    comm.SetWtOffset(0.25);
+                    Assert.Equal(0.5012f, comm.DumpAll(1).Single().WaterActivity);
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
     }

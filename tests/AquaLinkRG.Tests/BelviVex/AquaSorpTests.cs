@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using BelviVex;
 using Xunit;
 
@@ -29,6 +31,12 @@ namespace AquaLinkRG.Tests
             {
                 Assert.Throws<IncompatibleDeviceException>(() => comm.Connect());
                 Assert.False(comm.IsConnected);
+                // The port was let go, so another one can be tried.
+                using (var aquaSorp = new Instrument(Device))
+                {
+                    comm.Connect(aquaSorp.Port);
+                    Assert.True(comm.IsConnected);
+                }
             }
         }
 
@@ -62,6 +70,28 @@ namespace AquaLinkRG.Tests
                 Assert.True(temperature.MaintainTemp);
                 var config = comm.GetConfig();
                 Assert.True(config.DisableDataStorage && config.LoggedIn && !config.IsothermRunning);
+            }
+        }
+
+        [Fact]
+        public void CalibrationAndStage_AreReadAndSentWithTheirDecimalPoints()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var instrument = new Instrument(Device.Concat(new[] { ">get -cal", "0.343,0.795", "1, 2", ">set -stage 0.1 0.9 250 300.5", "OK" }).ToArray()))
+                using (var comm = Connect(instrument))
+                {
+                    var cal = comm.GetCal();
+                    Assert.Equal(new[] { 0.343, 0.795 }, cal[0]);
+                    Assert.Equal(new[] { 1.0, 2.0 }, cal[1]);
+                    comm.SetStage(0.1, 0.9, 250, 300.5);
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
     }
