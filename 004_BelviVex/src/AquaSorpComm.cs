@@ -317,8 +317,8 @@ namespace BelviVex
         /// <returns>string</returns>
         public string[] ShowScaleInfo()
         {
-            // Sends the same command as ShowPumpInfo, so both methods return the same fields.
-            string info = SendCommandGetLine("show -p", true);
+            // -s names the scale card, as in "cal -s".
+            string info = SendCommandGetLine("show -s", true);
 
             // Parse the resulting array
             return info.Split(',');

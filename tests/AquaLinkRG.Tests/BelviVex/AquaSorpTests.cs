@@ -60,7 +60,7 @@ namespace AquaLinkRG.Tests
         [Fact]
         public void TemperatureModeAndConfig_AreSentAndReadInTheDevicesForm()
         {
-            using (var instrument = new Instrument(Device.Concat(new[] { ">set -temp 25.5 1", "OK", ">set -mode 1", "OK", ">get -temp", "25.5 1", ">get -config", "4097" }).ToArray()))
+            using (var instrument = new Instrument(Device.Concat(new[] { ">set -temp 25.5 1", "OK", ">set -mode 1", "OK", ">get -temp", "25.5 1", ">get -config", "4097", ">show -s", "Acme,W2,S42" }).ToArray()))
             using (var comm = Connect(instrument))
             {
                 comm.SetTemp(25.5, true);
@@ -70,6 +70,7 @@ namespace AquaLinkRG.Tests
                 Assert.True(temperature.MaintainTemp);
                 var config = comm.GetConfig();
                 Assert.True(config.DisableDataStorage && config.LoggedIn && !config.IsothermRunning);
+                Assert.Equal(new[] { "Acme", "W2", "S42" }, comm.ShowScaleInfo());
             }
         }
 
