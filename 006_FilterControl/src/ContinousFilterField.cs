@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -170,8 +171,10 @@ namespace FilterControl
 
             filter.ConstraintCB.DataSource = DateTimeConstraints;
 
-            // The value is set before MinDate and MaxDate. If the previous value is outside the
-            // new range, DateTimePicker pulls it inside when the limits change.
+            // The limits left by a previously shown date field are widened first, so the new value
+            // and limits lie inside them whatever range that field had.
+            filter.ValueDT.MinDate = DateTimePicker.MinimumDateTime;
+            filter.ValueDT.MaxDate = DateTimePicker.MaximumDateTime;
             filter.ValueDT.Value = _MinValue;
             filter.ValueDT.MinDate = _MinValue;
             filter.ValueDT.MaxDate = _MaxValue;
@@ -185,9 +188,9 @@ namespace FilterControl
 
             filter.FieldCB.SelectedIndex = filter.FieldCB.FindString(DisplayName);
             filter.ConstraintCB.SelectedIndex = filter.ConstraintCB.FindStringExact(parsedExpression.Constraint);
-            // DateTime.Parse uses the current culture, so a stored "2/11/1043" reads as February
-            // 11 or November 2 depending on the machine.
-            filter.ValueDT.Value = DateTime.Parse(parsedExpression.Value);
+            // The expression holds the date in the invariant culture, month first, as
+            // Filter.FilterExpression writes it and the DataView reads it.
+            filter.ValueDT.Value = DateTime.Parse(parsedExpression.Value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows.Forms;
 
 namespace FilterControl
@@ -168,10 +169,11 @@ namespace FilterControl
                     
                     if (ValueTxt.Text != string.Empty)
                     {
-                        // Quotes are doubled first. '[' is escaped before '*' because the star
-                        // escape adds a '[' that must not be escaped again. With "contains", a*b
-                        // becomes '*a[*]b*'.
-                        string val = ValueTxt.Text.Replace("'", "''").Replace("[", "[[]").Replace("*", "[*]");
+                        // Quotes are doubled first. For LIKE, '[' is escaped before '*' because the
+                        // star escape adds a '[' that must not be escaped again; "is" and "isn't"
+                        // compare the text as it is. With "contains", a*b becomes '*a[*]b*'.
+                        string val = ValueTxt.Text.Replace("'", "''");
+                        if (FilterField.OperLookup[ConstraintCB.Text].EndsWith("LIKE")) { val = val.Replace("[", "[[]").Replace("*", "[*]"); }
 
                         switch(ConstraintCB.Text)
                         {
@@ -217,9 +219,9 @@ namespace FilterControl
                 #region Date Time Picker Value Visible
                 else if (ValueDT.Visible)
                 {
-                    // The date is written in the current culture's default format, not in
-                    // DateTimeFormat.
-                    expression = string.Format("{0} {1} #{2}#",
+                    // The date is written in the invariant culture, month first, which a date
+                    // literal of a DataView filter takes, not in DateTimeFormat.
+                    expression = string.Format(CultureInfo.InvariantCulture, "{0} {1} #{2}#",
                         Filter.Fields[FieldCB.SelectedIndex].DataName,
                         FilterField.OperLookup[ConstraintCB.Text],
                         ValueDT.Value);

@@ -120,6 +120,7 @@ namespace FilterControl
         {
             Controls.Remove(sender);
             _Filters.RemoveAt(IndexOf(sender));
+            sender.Dispose();
 
             // The container never stays empty: removing the last row leaves one blank row.
             if (_Filters.Count == 0) { NewFilter(0); }
@@ -132,6 +133,7 @@ namespace FilterControl
             foreach (Filter filter in _Filters)
             {
                 Controls.Remove(filter);
+                filter.Dispose();
             }
             _Filters.Clear();
         }

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using FilterControl;
 using Xunit;
@@ -48,6 +50,7 @@ namespace AquaLinkRG.Tests
                 new DateTimeFilterField("Taken", "Taken", new DateTime(2020, 1, 1), new DateTime(2030, 1, 1)),
                 new DiscreteFilterField("Status", "Status", new[] { "open", "closed" }),
                 new DiscreteFilterField("Site", "Site", _Data.DefaultView.ToTable(true, "Site")),
+                new DateTimeFilterField("Due", "Due", new DateTime(2040, 1, 1), new DateTime(2050, 1, 1)),
             };
             _Form.Controls.Add(_Container);
             _Form.Show();
@@ -105,7 +108,7 @@ namespace AquaLinkRG.Tests
                 new { F = "Price", C = "greater than", V = "2", E = "Price > 2", Rows = "beta gamma" },
                 new { F = "Weight", C = "less than or equal to", V = "1.5", E = "Weight <= 1.5", Rows = "alpha beta" },
                 new { F = "Count", C = "doesn't equal", V = "2", E = "Count <> 2", Rows = "alpha gamma" },
-                new { F = "Taken", C = "is after and includes", V = Y2022Text, E = "Taken >= #" + Y2022 + "#", Rows = "beta gamma" },
+                new { F = "Taken", C = "is after and includes", V = Y2022Text, E = "Taken >= #01/01/2022 00:00:00#", Rows = "beta gamma" },
                 new { F = "Status", C = "is", V = "closed", E = "Status = 'closed'", Rows = "beta" },
                 new { F = "Site", C = "isn't", V = "B", E = "Site <> 'B'", Rows = "alpha gamma" },
             };
@@ -141,7 +144,7 @@ namespace AquaLinkRG.Tests
             }
             Click(Rows[0], "RemoveFilterBtn");
             string expression = _Container.FilterExpression;
-            Assert.Equal("Name NOT LIKE '*mm*' AND Price < 3 AND Weight >= 0.5 AND Count = 2 AND Taken = #" + Y2022
+            Assert.Equal("Name NOT LIKE '*mm*' AND Price < 3 AND Weight >= 0.5 AND Count = 2 AND Taken = #01/01/2022 00:00:00"
                 + "# AND Status = 'closed' AND Site = 'B'", expression);
             Assert.Equal(new[] { "beta" }, Select(expression));
             Assert.Equal(given, _Container.GetFilterList());
@@ -176,6 +179,27 @@ namespace AquaLinkRG.Tests
             Click(Rows[0], "RemoveFilterBtn");
             Assert.Single(Rows);
             Assert.Equal(new[] { "" }, Pump());
+        }
+
+        [Fact]
+        public void DateRowsTakeEachFieldsRangeAndWriteAndReadTheDateInAnyCulture()
+        {
+            // A date field whose range lies outside the limits the last date field left.
+            Set(Rows[0], "Due", "is", new DateTime(2045, 1, 1).ToString());
+            Set(Rows[0], "Taken", "is", Y2022.ToString());
+
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
+                Set(Rows[0], "Taken", "is after and includes", new DateTime(2021, 1, 13).ToString());
+                string expression = _Container.FilterExpression;
+                Assert.Equal("Taken >= #01/13/2021 00:00:00#", expression);
+                Assert.Equal(new[] { "beta", "gamma" }, Select(expression));
+                _Container.PopulateFromExpression(expression);
+                Assert.Equal(expression, _Container.FilterExpression);
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
     }
 }
