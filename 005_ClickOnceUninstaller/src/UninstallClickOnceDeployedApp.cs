@@ -93,17 +93,20 @@ namespace ClickOnceUninstaller
                 RegistryKey aKey = rk.OpenSubKey(sk);
                 // A subkey that cannot be opened ends the whole search with null, even if later
                 // entries would match.
-                if (aKey == null) return null;
+                if (aKey == null) { rk.Close(); return null; }
 
                 string displayName = (string)aKey.GetValue("DisplayName");
                 // Only the first entry whose DisplayName matches exactly, case included, is used.
                 if (displayName != null && displayName == appDisplayName)
                 {
                     uninstallString = (string)aKey.GetValue("UninstallString");
+                    aKey.Close();
                     break;
                 }
+                aKey.Close();
             }
 
+            rk.Close();
             return uninstallString;
         }
 
