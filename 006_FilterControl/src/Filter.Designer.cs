@@ -144,7 +144,7 @@ namespace FilterControl
             // toolTip
             // 
             this.toolTip.AutomaticDelay = 0;
-            this.toolTip.AutoPopDelay = 0;
+            this.toolTip.AutoPopDelay = 5000;
             this.toolTip.InitialDelay = 0;
             this.toolTip.ReshowDelay = 0;
             // 

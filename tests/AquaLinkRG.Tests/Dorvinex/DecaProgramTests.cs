@@ -26,6 +26,20 @@ namespace AquaLinkRG.Tests
 			Directory.Delete(_Dir, true);
 		}
 
+		/// <summary>
+		/// Starts openbox on the display and waits until it runs; its settings go to the folder given.
+		/// </summary>
+		internal static Process StartWindowManager(string dir)
+		{
+			string ready = Path.Combine(dir, "wm-ready");
+			var wmStart = new ProcessStartInfo("openbox", "--startup \"touch " + ready + "\"") { UseShellExecute = false };
+			wmStart.EnvironmentVariables["XDG_CONFIG_HOME"] = wmStart.EnvironmentVariables["XDG_CACHE_HOME"] = dir;
+			Process wm = Process.Start(wmStart);
+			for (int i = 0; i < 100 && !File.Exists(ready); i++)
+				Thread.Sleep(100);
+			return wm;
+		}
+
 		const string Source = @"
 [assembly: System.Runtime.InteropServices.Guid(""{0}"")]
 [assembly: System.Reflection.AssemblyCompany(""AquaLinkRG Tests"")]
@@ -122,13 +136,7 @@ class TestProgram : Dorvinex.DecaProgram
 
 			// Under a window manager, a first program that runs minimized is brought back to Normal
 			// by a later start, which ends without a window of its own.
-			string ready = Path.Combine(_Dir, "wm-ready");
-			var wmStart = new ProcessStartInfo("openbox", "--startup \"touch " + ready + "\"") { UseShellExecute = false };
-			wmStart.EnvironmentVariables["XDG_CONFIG_HOME"] = wmStart.EnvironmentVariables["XDG_CACHE_HOME"] = _Dir;
-			Process wm = Process.Start(wmStart);
-			for (int i = 0; i < 100 && !File.Exists(ready); i++)
-				Thread.Sleep(100);
-			using (wm)
+			using (Process wm = StartWindowManager(_Dir))
 			using (Process first = Start(exe, "window"))
 			using (var states = new BlockingCollection<string>())
 			{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -162,6 +163,30 @@ namespace AquaLinkRG.Tests
         [Fact]
         public void PlusCopiesTheRowBelowItAndMinusRemovesIt()
         {
+            // The pointer resting on the + button of the active window brings up its tip, and the
+            // window goes on.
+            string dir = Path.Combine(Path.GetTempPath(), "wm-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            using (Process wm = DecaProgramTests.StartWindowManager(dir))
+            {
+                try
+                {
+                    _Form.Width = 1000;
+                    _Form.Activate();
+                    Pump();
+                    var plus = (Button)Rows[0].Controls["AddFilterBtn"];
+                    var at = plus.PointToScreen(new System.Drawing.Point(plus.Width / 2, plus.Height / 2));
+                    Process.Start("xdotool", "mousemove " + at.X + " " + at.Y).WaitForExit();
+                    Pump();
+                    Assert.True(Form.ActiveForm == _Form);
+                }
+                finally
+                {
+                    wm.Kill();
+                    Directory.Delete(dir, true);
+                }
+            }
+
             Set(Rows[0], "Count", "greater than", "1");
             Click(Rows[0], "AddFilterBtn");
             Assert.Equal(2, Rows.Count);
