@@ -86,10 +86,10 @@ namespace FilterControl
             }
 
             // The value runs from the first quote after the operator to the last quote in the
-            // string, so "'it's'" yields "it's".
+            // string, with doubled quotes undone, so "'it''s'" yields "it's".
             int firstquote = expression.IndexOf('\'', secondspace);
             int lastquote = expression.LastIndexOf('\'');
-            expr.Value = expression.Substring(firstquote + 1, lastquote - firstquote -1);
+            expr.Value = expression.Substring(firstquote + 1, lastquote - firstquote -1).Replace("''", "'");
 
 
             return expr;

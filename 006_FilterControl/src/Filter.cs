@@ -201,10 +201,11 @@ namespace FilterControl
                 #region Combo Box Value Visible
                 else if (ValueCB.Visible)
                 {
+                    // Quotes in the value are doubled, as in the text value above.
                     expression = string.Format("{0} {1} '{2}'",
                         Filter.Fields[FieldCB.SelectedIndex].DataName,
                         FilterField.OperLookup[ConstraintCB.Text],
-                        ValueCB.Text);
+                        ValueCB.Text.Replace("'", "''"));
                 }
                 #endregion
                 #region Conversion Factor Value Visible

@@ -49,7 +49,7 @@ namespace AquaLinkRG.Tests
                 new FloatFilterField("Weight", "Weight", 0, 10),
                 new IntegerFilterField("Count", "Count", 0, 100),
                 new DateTimeFilterField("Taken", "Taken", new DateTime(2020, 1, 1), new DateTime(2030, 1, 1)),
-                new DiscreteFilterField("Status", "Status", new[] { "open", "closed" }),
+                new DiscreteFilterField("Status", "Status", new[] { "open", "closed", "won't fix" }),
                 new DiscreteFilterField("Site", "Site", _Data.DefaultView.ToTable(true, "Site")),
                 new DateTimeFilterField("Due", "Due", new DateTime(2040, 1, 1), new DateTime(2050, 1, 1)),
             };
@@ -134,7 +134,7 @@ namespace AquaLinkRG.Tests
                 new[] { "Weight", "greater than or equal to", "0.5" },
                 new[] { "Count", "equals", "2" },
                 new[] { "Taken", "is", Y2022Text },
-                new[] { "Status", "is", "closed" },
+                new[] { "Status", "isn't", "won't fix" },
                 new[] { "Site", "is", "B" },
             };
             Set(Rows[0], "Name", "begins with", "x");
@@ -146,7 +146,7 @@ namespace AquaLinkRG.Tests
             Click(Rows[0], "RemoveFilterBtn");
             string expression = _Container.FilterExpression;
             Assert.Equal("Name NOT LIKE '*mm*' AND Price < 3 AND Weight >= 0.5 AND Count = 2 AND Taken = #01/01/2022 00:00:00"
-                + "# AND Status = 'closed' AND Site = 'B'", expression);
+                + "# AND Status <> 'won''t fix' AND Site = 'B'", expression);
             Assert.Equal(new[] { "beta" }, Select(expression));
             Assert.Equal(given, _Container.GetFilterList());
             Assert.Equal(new[] { expression }, Pump());
