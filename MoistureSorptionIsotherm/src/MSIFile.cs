@@ -190,13 +190,13 @@ namespace MoistureSorptionIsotherm
 
             xmlSettings.Schemas.Add(SchemaNamespace, XmlReader.Create(new StringReader(Properties.Resources.mxdSchema)));
 
-            XmlDocument axdFile = new XmlDocument();
+            XmlDocument mxdFile = new XmlDocument();
 
             using (XmlReader reader = XmlReader.Create(filename, xmlSettings))
-                axdFile.Load(reader);
+                mxdFile.Load(reader);
 
             // Get the test element.
-            XmlElement testElement = axdFile.DocumentElement["Test"];
+            XmlElement testElement = mxdFile.DocumentElement["Test"];
 
             // Get the coeficients.
             XmlElement coefsElement = testElement["Coef"];
