@@ -59,8 +59,7 @@ namespace Dorvinex
         {
             InternetConnectionState flags = 0;
             // Only the return value is used; the flags are filled in but never read.
-            bool hasConnection = InternetGetConnectedState(ref flags, 0);
-            return hasConnection;
+            return InternetGetConnectedState(ref flags, 0);
         }
 
         private void SelectFile(object sender, EventArgs e)
