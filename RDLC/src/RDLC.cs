@@ -194,7 +194,7 @@ namespace RDLC
             {
                 // The 0 is overwritten on the next line, so the stored value is always the one
                 // assigned.
-                if (_Columns == null) _Columns = (int?)0;
+                if (_Columns == null) _Columns = 0;
                 _Columns = value;
             }
         }
@@ -207,7 +207,7 @@ namespace RDLC
             }
             set
             {
-                if (_ColumnSpacing == null) _ColumnSpacing = (uint?)0;
+                if (_ColumnSpacing == null) _ColumnSpacing = 0;
                 _ColumnSpacing = value;
             }
         }
