@@ -747,7 +747,7 @@ namespace RDLC
         public RDLFontWeight FontWeight;
         public string Format;
         public RDLTextDecoration TextDecoration;
-        public RDLTextAlign TextAligh;
+        public RDLTextAlign TextAlign;
         public RDLVerticalAlign VerticalAlign;
         public RDLColor Color;
         public uint LineHeight
@@ -795,7 +795,7 @@ namespace RDLC
                 this.TextDecoration.ToString());
 
             writer.WriteElementString("TextAlign",
-                this.TextAligh.ToString());
+                this.TextAlign.ToString());
 
             writer.WriteElementString("VerticalAlign",
                 this.VerticalAlign.ToString());
