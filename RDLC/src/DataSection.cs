@@ -822,7 +822,7 @@ namespace RDLC
         /// <summary>
         /// Subtotal text starts at 10 points when no valid size is ever assigned.
         /// </summary>
-        private uint _FontSize = 10;
+        private uint _FontSize = DefaultFontSize;
         private uint _LineHeight;
     }
 }
