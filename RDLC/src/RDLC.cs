@@ -250,11 +250,7 @@ namespace RDLC
         private RDLColor? _BackgroundColor;
         public RDLImage BackgroundImage;
 
-        /// <summary>
-        /// Hides the base BackgroundColor with its own backing field. Only this copy is read by
-        /// WriteDetails, so a value set through an RDLStyle reference is not written here.
-        /// </summary>
-        public new RDLColor? BackgroundColor
+        public RDLColor? BackgroundColor
         {
             get { return _BackgroundColor; }
             set
