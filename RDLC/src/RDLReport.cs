@@ -703,11 +703,11 @@ namespace RDLC
         //
 
         public EmbeddedImage(
-            string name, RDLStyle.ImageMimeType imageType,string imageData)
+            string name, RDLStyle.ImageMimeType mimeType,string imageData)
         {
             // All three values are fixed at construction and written unchanged by Write.
             this._Name = name;
-            this._ImageMimeType = imageType;
+            this._ImageMimeType = mimeType;
             this._ImageData = imageData;
         }
 
