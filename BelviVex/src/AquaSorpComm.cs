@@ -545,13 +545,13 @@ namespace BelviVex
             List<string> response = GetResponse();
             // One row per response line; each line becomes its own array, so row lengths follow
             // the reply.
-            double[][] calibrationString = new double[response.Count][];
+            double[][] calibrations = new double[response.Count][];
             for (int i = 0; i < response.Count; ++i)
             {
                 // Commas separate values like spaces do.
-                calibrationString[i] = ContainerConverter.ToDoubleArray(response[i].Replace(',', ' ').Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+                calibrations[i] = ContainerConverter.ToDoubleArray(response[i].Replace(',', ' ').Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
             }
-            return calibrationString;
+            return calibrations;
         }
 
         /// <summary>
