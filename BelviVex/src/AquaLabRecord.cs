@@ -76,23 +76,23 @@ namespace BelviVex {
         public static AquaLabRecord ParseRecord(string recordString) {
             var aqualabRecord = new AquaLabRecord();
             int i;
-            string[] recP;
+            string[] fields;
             ushort binaryFlags;
             bool hasCalibrationEventOnly;
             int eventInfo;
-            float fltModelName;
+            float moistureContent;
             int j;
             BadRecordException exception;
             try {
                 i = 0;
-                recP = recordString.Split(',');
-                aqualabRecord.RecordID = uint.Parse(recP[i++]);
+                fields = recordString.Split(',');
+                aqualabRecord.RecordID = uint.Parse(fields[i++]);
                 // Parsed as uint, so a negative or 64-bit value fails even though the field is a
                 // long.
-                aqualabRecord.AldatorSeconds = uint.Parse(recP[i++]);
+                aqualabRecord.AldatorSeconds = uint.Parse(fields[i++]);
                 // An empty user field is shown as "Admin".
-                aqualabRecord.DeviceUser = recP[i++] == string.Empty ? "Admin" : AquaLabString.ConvertStringForUnicode(recP[2]);
-                binaryFlags = ushort.Parse(recP[i++]);
+                aqualabRecord.DeviceUser = fields[i++] == string.Empty ? "Admin" : AquaLabString.ConvertStringForUnicode(fields[2]);
+                binaryFlags = ushort.Parse(fields[i++]);
                 // Flag bits: 0 sensor, 1 reading mode, 2 record type, 3 calibration-event-only, 4
                 // to 6 event info. Example: flags 0x15 gives capacitance, single, calibration,
                 // event CALIB_RESET.
@@ -104,29 +104,29 @@ namespace BelviVex {
                 aqualabRecord.EventInfo = (EventTypes)(eventInfo);
                 if(!hasCalibrationEventOnly) {
                     aqualabRecord.WaterActivity = 0f;
-                    aqualabRecord.WaterActivity = float.Parse(recP[i++], CultureInfo.InvariantCulture);
+                    aqualabRecord.WaterActivity = float.Parse(fields[i++], CultureInfo.InvariantCulture);
                     aqualabRecord.SampleTemp = 0f;
-                    aqualabRecord.SampleTemp = float.Parse(recP[i++], CultureInfo.InvariantCulture);
+                    aqualabRecord.SampleTemp = float.Parse(fields[i++], CultureInfo.InvariantCulture);
                     aqualabRecord.Duration = 0f;
-                    aqualabRecord.Duration = float.Parse(recP[i++], CultureInfo.InvariantCulture);
-                    aqualabRecord.Annotation = AquaLabString.ConvertStringForUnicode(recP[i++]);
+                    aqualabRecord.Duration = float.Parse(fields[i++], CultureInfo.InvariantCulture);
+                    aqualabRecord.Annotation = AquaLabString.ConvertStringForUnicode(fields[i++]);
                     if(aqualabRecord.RecordType == RecordTypes.CALIBRATION)
                         aqualabRecord.Annotation = "New Aw: " + aqualabRecord.Annotation;
                     
                     // More than eight fields means model data follows; every field left after the
                     // equation type is read as a coefficient.
-                    if(recP.Length > 8) {
-                        fltModelName = float.Parse(recP[i++], CultureInfo.InvariantCulture);
+                    if(fields.Length > 8) {
+                        moistureContent = float.Parse(fields[i++], CultureInfo.InvariantCulture);
                         // A moisture value of -1 is the device's marker for none, so
                         // MoistureContent stays null.
-                        if(fltModelName != -1f)
-                            aqualabRecord.MoistureContent = fltModelName;
-                        aqualabRecord.ModelName = AquaLabString.ConvertStringForUnicode(recP[i++]);
-                        aqualabRecord.ModelCreated = uint.Parse(recP[i++]);
-                        aqualabRecord.EquationType = (MSIEquationType)(uint.Parse(recP[i++]));
-                        aqualabRecord.EquationCoefs = new float[recP.Length - i];
+                        if(moistureContent != -1f)
+                            aqualabRecord.MoistureContent = moistureContent;
+                        aqualabRecord.ModelName = AquaLabString.ConvertStringForUnicode(fields[i++]);
+                        aqualabRecord.ModelCreated = uint.Parse(fields[i++]);
+                        aqualabRecord.EquationType = (MSIEquationType)(uint.Parse(fields[i++]));
+                        aqualabRecord.EquationCoefs = new float[fields.Length - i];
                         for(j = 0; j < aqualabRecord.EquationCoefs.Length; j++)
-                            aqualabRecord.EquationCoefs[j] = float.Parse(recP[i++], CultureInfo.InvariantCulture);
+                            aqualabRecord.EquationCoefs[j] = float.Parse(fields[i++], CultureInfo.InvariantCulture);
                     }
                 } else {
                     switch(aqualabRecord.EventInfo) {
@@ -146,22 +146,22 @@ namespace BelviVex {
                 }
                 // Records with no model fields cannot report bad moisture content, so that bit is
                 // cleared while the others are kept.
-                if(recP.Length <= 8)
+                if(fields.Length <= 8)
                     switch(aqualabRecord.EventInfo) {
                         case EventTypes.BAD_MC:
-                            if(recP.Length <= 8)
+                            if(fields.Length <= 8)
                                 aqualabRecord.EventInfo = EventTypes.NONE;
                             break;
                         case EventTypes.CALIB_RESET_BAD_MC:
-                            if(recP.Length <= 8)
+                            if(fields.Length <= 8)
                                 aqualabRecord.EventInfo = EventTypes.CALIB_RESET;
                             break;
                         case EventTypes.CALIB_RESET_LOW_AW_BAD_MC:
-                            if(recP.Length <= 8)
+                            if(fields.Length <= 8)
                                 aqualabRecord.EventInfo = EventTypes.CALIB_RESET_LOW_AW;
                             break;
                         case EventTypes.LOW_AW_BAD_MC:
-                            if(recP.Length <= 8)
+                            if(fields.Length <= 8)
                                 aqualabRecord.EventInfo = EventTypes.LOW_AW;
                             break;
                     }
