@@ -481,27 +481,27 @@ namespace BelviVex
 
                 for (int i = 0; i < package.Count - 1; i++)
                 {
-                    string index = package[i];
-                    for (int j = 0; j < index.Length; j++)
+                    string line = package[i];
+                    for (int j = 0; j < line.Length; j++)
                     {
-                        char c = index[j];
+                        char c = line[j];
                         checksum += (ushort)c;
                     }
                     checksum += 13; // '\r'
                 }
 
                 string[] split = package[package.Count - 1].Split(' ');
-                string str = split[0];
-                for (int j = 0; j < str.Length; j++)
+                string firstWord = split[0];
+                for (int j = 0; j < firstWord.Length; j++)
                 {
-                    char c = str[j];
+                    char c = firstWord[j];
                     checksum += (ushort)c;
                 }
                 checksum += 32; // ' '
 
-                ushort checksum2;
-                if (ushort.TryParse(split[1], out checksum2))
-                    return Convert.ToBoolean(checksum2 == checksum);
+                ushort receivedChecksum;
+                if (ushort.TryParse(split[1], out receivedChecksum))
+                    return Convert.ToBoolean(receivedChecksum == checksum);
                 return false;
             }
             catch (Exception)
