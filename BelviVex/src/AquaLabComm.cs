@@ -485,7 +485,7 @@ namespace BelviVex
                     for (int j = 0; j < line.Length; j++)
                     {
                         char c = line[j];
-                        checksum += (ushort)c;
+                        checksum += c;
                     }
                     checksum += 13; // '\r'
                 }
@@ -495,13 +495,13 @@ namespace BelviVex
                 for (int j = 0; j < firstWord.Length; j++)
                 {
                     char c = firstWord[j];
-                    checksum += (ushort)c;
+                    checksum += c;
                 }
                 checksum += 32; // ' '
 
                 ushort receivedChecksum;
                 if (ushort.TryParse(split[1], out receivedChecksum))
-                    return Convert.ToBoolean(receivedChecksum == checksum);
+                    return receivedChecksum == checksum;
                 return false;
             }
             catch (Exception)
