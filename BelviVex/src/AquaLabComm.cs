@@ -863,24 +863,22 @@ namespace BelviVex
         public MSIModel GetEquation(int index)
         {
             string command = string.Format("get -eqn {0}", index);
-            string lines = SendCommandGetLine(command, false);
+            string line = SendCommandGetLine(command, false);
             
-            if (string.IsNullOrEmpty(lines))
+            if (string.IsNullOrEmpty(line))
                 return null;
-
-            string line = lines;
 
             string[] parms = line.Split(' ');
             if (parms.Length < 6)
                 throw new UnexpectedResponse(
-                    this, command, lines, null);
+                    this, command, line, null);
             MSIModel result;
             switch (uint.Parse(parms[1]))
             {
                 case 0:
                     if (parms.Length < 7)
                         throw new UnexpectedResponse(
-                            this, command, lines, null);
+                            this, command, line, null);
 
                     GABModel gabmodel = new GABModel();
                     gabmodel.C1 = double.Parse(parms[4], CultureInfo.InvariantCulture);
@@ -893,7 +891,7 @@ namespace BelviVex
                 case 2:
                     if (parms.Length < 8)
                         throw new UnexpectedResponse(
-                            this, command, lines, null);
+                            this, command, line, null);
 
                     DLPModel dlpmodel = new DLPModel();
                     dlpmodel.B0 = double.Parse(parms[4], CultureInfo.InvariantCulture);
