@@ -256,17 +256,17 @@ namespace BelviVex
         /// </summary>
         public void SetConfig(Configuration config)
         {
-            uint config_value = 0;
+            uint configValue = 0;
             if (config.WaterPotential == OnOff.ON)
-                config_value += (uint)ConfigFlags.WaterPotentialOn;
+                configValue += (uint)ConfigFlags.WaterPotentialOn;
             if (config.TempControl == OnOff.OFF)
-                config_value += (uint)ConfigFlags.TempControlOff;
+                configValue += (uint)ConfigFlags.TempControlOff;
             if (config.MoistureContent == OnOff.ON)
-                config_value += (uint)ConfigFlags.MoistureContentOn;
+                configValue += (uint)ConfigFlags.MoistureContentOn;
             if (config.VolatilesSensor == OnOff.ON)
-                config_value += (uint)ConfigFlags.VolatilesSensorOn;
+                configValue += (uint)ConfigFlags.VolatilesSensorOn;
 
-            SendStandardCommand("set -config " + config_value, true);
+            SendStandardCommand("set -config " + configValue, true);
         }
 
         /// <summary>
@@ -697,22 +697,22 @@ namespace BelviVex
 
         public AccessPrivilages GetAccess()
         {
-            int int_result = SendCommandGetInt("get -access", true);
+            int accessBits = SendCommandGetInt("get -access", true);
 
             AccessPrivilages result = new AccessPrivilages();
-            result.Calibration = (int_result & 0x00000001) == 0 ? false : true;
-            result.Temperature = (int_result & 0x00000002) == 0 ? false : true;
-            result.Tolerance = (int_result & 0x00000004) == 0 ? false : true;
-            result.Sensor = (int_result & 0x00000008) == 0 ? false : true;
-            result.Mode = (int_result & 0x00000010) == 0 ? false : true;
-            result.DateTime = (int_result & 0x00000020) == 0 ? false : true;
-            result.Regional = (int_result & 0x00000040) == 0 ? false : true;
-            result.Password = (int_result & 0x00000080) == 0 ? false : true;
-            result.AutoSave = (int_result & 0x00000100) == 0 ? false : true;
-            result.Beeps = (int_result & 0x00000200) == 0 ? false : true;
-            result.Contrast = (int_result & 0x00000400) == 0 ? false : true;
-            result.Delete = (int_result & 0x00000800) == 0 ? false : true;
-            result.Moisture = (int_result & 0x00001000) == 0 ? false : true;
+            result.Calibration = (accessBits & 0x00000001) == 0 ? false : true;
+            result.Temperature = (accessBits & 0x00000002) == 0 ? false : true;
+            result.Tolerance = (accessBits & 0x00000004) == 0 ? false : true;
+            result.Sensor = (accessBits & 0x00000008) == 0 ? false : true;
+            result.Mode = (accessBits & 0x00000010) == 0 ? false : true;
+            result.DateTime = (accessBits & 0x00000020) == 0 ? false : true;
+            result.Regional = (accessBits & 0x00000040) == 0 ? false : true;
+            result.Password = (accessBits & 0x00000080) == 0 ? false : true;
+            result.AutoSave = (accessBits & 0x00000100) == 0 ? false : true;
+            result.Beeps = (accessBits & 0x00000200) == 0 ? false : true;
+            result.Contrast = (accessBits & 0x00000400) == 0 ? false : true;
+            result.Delete = (accessBits & 0x00000800) == 0 ? false : true;
+            result.Moisture = (accessBits & 0x00001000) == 0 ? false : true;
 
             return result;
         }
