@@ -700,19 +700,19 @@ namespace BelviVex
             int accessBits = SendCommandGetInt("get -access", true);
 
             AccessPrivilages result = new AccessPrivilages();
-            result.Calibration = (accessBits & 0x00000001) == 0 ? false : true;
-            result.Temperature = (accessBits & 0x00000002) == 0 ? false : true;
-            result.Tolerance = (accessBits & 0x00000004) == 0 ? false : true;
-            result.Sensor = (accessBits & 0x00000008) == 0 ? false : true;
-            result.Mode = (accessBits & 0x00000010) == 0 ? false : true;
-            result.DateTime = (accessBits & 0x00000020) == 0 ? false : true;
-            result.Regional = (accessBits & 0x00000040) == 0 ? false : true;
-            result.Password = (accessBits & 0x00000080) == 0 ? false : true;
-            result.AutoSave = (accessBits & 0x00000100) == 0 ? false : true;
-            result.Beeps = (accessBits & 0x00000200) == 0 ? false : true;
-            result.Contrast = (accessBits & 0x00000400) == 0 ? false : true;
-            result.Delete = (accessBits & 0x00000800) == 0 ? false : true;
-            result.Moisture = (accessBits & 0x00001000) == 0 ? false : true;
+            result.Calibration = (accessBits & (int)Privilages.Calibration) == 0 ? false : true;
+            result.Temperature = (accessBits & (int)Privilages.Temperature) == 0 ? false : true;
+            result.Tolerance = (accessBits & (int)Privilages.Tolerance) == 0 ? false : true;
+            result.Sensor = (accessBits & (int)Privilages.Sensor) == 0 ? false : true;
+            result.Mode = (accessBits & (int)Privilages.Mode) == 0 ? false : true;
+            result.DateTime = (accessBits & (int)Privilages.DateTime) == 0 ? false : true;
+            result.Regional = (accessBits & (int)Privilages.Regional) == 0 ? false : true;
+            result.Password = (accessBits & (int)Privilages.Password) == 0 ? false : true;
+            result.AutoSave = (accessBits & (int)Privilages.AutoSave) == 0 ? false : true;
+            result.Beeps = (accessBits & (int)Privilages.Beeps) == 0 ? false : true;
+            result.Contrast = (accessBits & (int)Privilages.Contrast) == 0 ? false : true;
+            result.Delete = (accessBits & (int)Privilages.Delete) == 0 ? false : true;
+            result.Moisture = (accessBits & (int)Privilages.Moisture) == 0 ? false : true;
 
             return result;
         }
