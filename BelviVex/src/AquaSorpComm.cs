@@ -293,8 +293,7 @@ namespace BelviVex
         public int CalculateRecordChecksum(Record record)
         {
             // Always returns 0; the record argument is not read.
-            int result = 0;
-            return result;
+            return 0;
         }
 
         /// <summary>

@@ -403,8 +403,7 @@ namespace BelviVex
         /// <exception cref="LostConnectionException"></exception>
         public virtual uint GetTimeDecaSec()
         {
-            uint time = SendCommandGetUint("get -sec", true);
-            return time;
+            return SendCommandGetUint("get -sec", true);
         }
 
         #endregion
@@ -486,8 +485,7 @@ namespace BelviVex
         /// <exception cref="LostConnectionException"></exception>
         public string GetSN()
         {
-            string sn = SendCommandGetLine("get -sn", true);
-            return sn;
+            return SendCommandGetLine("get -sn", true);
         }
 
         /// <summary>

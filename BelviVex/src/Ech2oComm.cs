@@ -392,8 +392,7 @@ namespace BelviVex
                 string command = "set -ports";
                 foreach (Ech2oProbes.ProbeTypes type in values)
                 {
-                    int val = (int)type;
-                    command += " " + val;
+                    command += " " + (int)type;
                 }
                 SendStandardCommand(command, true);
             }
