@@ -8,13 +8,10 @@ namespace BelviVex {
     /// </summary>
     public class BelviVexException : DecaException {
         public BelviVexException() {}
-        /// <summary>
-        /// Casts pick the base constructor where the source is null.
-        /// </summary>
-        public BelviVexException(string message) : base(message, (Exception)null, false) {}
-        public BelviVexException(string message, bool log) : base(message, (Exception)null, log) {}
-        public BelviVexException(string message, Exception innerException) : base((object)null, message, innerException, false) {}
-        public BelviVexException(string message, Exception innerException, bool log) : base((object)null, message, innerException, log) {}
+        public BelviVexException(string message) : base(message, null, false) {}
+        public BelviVexException(string message, bool log) : base(message, null, log) {}
+        public BelviVexException(string message, Exception innerException) : base(null, message, innerException, false) {}
+        public BelviVexException(string message, Exception innerException, bool log) : base(null, message, innerException, log) {}
         public BelviVexException(object source, string message, Exception innerException) : base(source, message, innerException, false) {}
         public BelviVexException(object source, string message, Exception innerException, bool log) : base(source, message, innerException, log) {}
     }
