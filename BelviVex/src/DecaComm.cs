@@ -657,8 +657,8 @@ namespace BelviVex
         /// </summary>
         public uint GetNumRecords(uint startRecordId)
         {
-            uint numNewRecords = SendCommandGetUint(String.Format("dump -enum -range {0}", startRecordId), true);
-            return numNewRecords;
+            uint numRecords = SendCommandGetUint(String.Format("dump -enum -range {0}", startRecordId), true);
+            return numRecords;
         }
         #endregion
 
