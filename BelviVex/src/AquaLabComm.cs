@@ -818,7 +818,7 @@ namespace BelviVex
             {
                 DLPModel model = (DLPModel)equation;
                 coefs = new float[4];
-                type = 2;
+                type = (int)MSIEquationType.DLP;
                 coefs[0] = Convert.ToSingle(model.B0);
                 coefs[1] = Convert.ToSingle(model.B1);
                 coefs[2] = Convert.ToSingle(model.B2);
@@ -828,7 +828,7 @@ namespace BelviVex
             {
                 GABModel model = (GABModel)equation;
                 coefs = new float[3];
-                type = 0;
+                type = (int)MSIEquationType.GAB;
                 coefs[0] = Convert.ToSingle(model.C1);
                 coefs[1] = Convert.ToSingle(model.Mo);
                 coefs[2] = Convert.ToSingle(model.K);
@@ -837,7 +837,7 @@ namespace BelviVex
             {
                 BETModel model = (BETModel)equation;
                 coefs = new float[2];
-                type = 1;
+                type = (int)MSIEquationType.BET;
                 coefs[0] = Convert.ToSingle(model.C);
                 coefs[1] = Convert.ToSingle(model.Mo);
             }
@@ -875,7 +875,7 @@ namespace BelviVex
             MSIModel result;
             switch (uint.Parse(parms[1]))
             {
-                case 0:
+                case (uint)MSIEquationType.GAB:
                     if (parms.Length < 7)
                         throw new UnexpectedResponse(
                             this, command, line, null);
@@ -888,7 +888,7 @@ namespace BelviVex
                     result = gabmodel;
                     break;
 
-                case 2:
+                case (uint)MSIEquationType.DLP:
                     if (parms.Length < 8)
                         throw new UnexpectedResponse(
                             this, command, line, null);
@@ -902,7 +902,7 @@ namespace BelviVex
                     result = dlpmodel;
                     break;
 
-                case 1:
+                case (uint)MSIEquationType.BET:
                     BETModel betmodel = new BETModel();
                     betmodel.C = double.Parse(parms[4], CultureInfo.InvariantCulture);
                     betmodel.Mo = double.Parse(parms[5], CultureInfo.InvariantCulture);
