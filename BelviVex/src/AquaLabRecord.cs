@@ -103,11 +103,8 @@ namespace BelviVex {
                 eventInfo = (binaryFlags & (112)) >> 4;
                 aqualabRecord.EventInfo = (EventTypes)(eventInfo);
                 if(!hasCalibrationEventOnly) {
-                    aqualabRecord.WaterActivity = 0f;
                     aqualabRecord.WaterActivity = float.Parse(fields[i++], CultureInfo.InvariantCulture);
-                    aqualabRecord.SampleTemp = 0f;
                     aqualabRecord.SampleTemp = float.Parse(fields[i++], CultureInfo.InvariantCulture);
-                    aqualabRecord.Duration = 0f;
                     aqualabRecord.Duration = float.Parse(fields[i++], CultureInfo.InvariantCulture);
                     aqualabRecord.Annotation = AquaLabString.ConvertStringForUnicode(fields[i++]);
                     if(aqualabRecord.RecordType == RecordTypes.CALIBRATION)
