@@ -2,8 +2,6 @@ using System;
 using System.Globalization;
 using System.IO.Ports;
 using System.Runtime.CompilerServices;
-#if PocketPC
-#endif
 
 namespace BelviVex
 {

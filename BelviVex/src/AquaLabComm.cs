@@ -6,8 +6,6 @@ using System.IO.Ports;
 using System.Runtime.CompilerServices;
 using System.Diagnostics;
 using MoistureSorptionIsotherm;
-#if PocketPC
-#endif
 
 namespace BelviVex
 {
