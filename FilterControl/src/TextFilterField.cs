@@ -72,7 +72,7 @@ namespace FilterControl
             string val = expression.Substring(start + 1, last - start - 1);
             // Bare '*' wildcards are trimmed before unescaping, so an escaped "[*]" at either end
             // survives as a literal star. An "=" or "<>" value has no wildcards or escapes.
-            pexp.Value = oper.EndsWith("LIKE") ? val.Trim(new char[] { '*' }).Replace("[*]", "*").Replace("[[]", "[").Replace("''", "'") : val.Replace("''", "'"); ;
+            pexp.Value = oper.EndsWith("LIKE") ? val.Trim(new char[] { '*' }).Replace("[*]", "*").Replace("[[]", "[").Replace("''", "'") : val.Replace("''", "'");
 
             switch (oper)
             {
