@@ -36,8 +36,7 @@ namespace FilterControl
 
         private Filter NewFilter(int index)
         {
-            Filter filter = new Filter(this);
-            return AddAt(filter, index); 
+            return AddAt(new Filter(this), index); 
         }
                 
         private Filter AddAt(Filter filter, int index) 
