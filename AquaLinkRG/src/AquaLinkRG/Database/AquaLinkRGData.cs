@@ -400,10 +400,10 @@ namespace AquaLinkRG.Database
             {
                 // GetChanges returns null when no row is in the Unchanged, Added or Modified state.
                 // That is the case when the table is empty or every row is Deleted.
-                AquaLinkRGDataSet.DeviceMCEquationDataTable tmp = (AquaLinkRGDataSet.DeviceMCEquationDataTable)
+                AquaLinkRGDataSet.DeviceMCEquationDataTable notDeleted = (AquaLinkRGDataSet.DeviceMCEquationDataTable)
                     DeviceMCEquation.GetChanges(DataRowState.Unchanged | DataRowState.Added | DataRowState.Modified);
 
-                if (tmp == null)
+                if (notDeleted == null)
                 {
                     if (DeviceMCEquation.Rows.Count > 0)
                     {
@@ -414,10 +414,10 @@ namespace AquaLinkRG.Database
                             return new List<AquaLinkRGDataSet.MCEquationRow>(); // No entries!
                     }
                     // Otherwise the table is empty and is joined as it is.
-                    tmp = DeviceMCEquation; // For LINQ to work
+                    notDeleted = DeviceMCEquation; // For LINQ to work
                 }
                 var results = from M in MCEquation.AsEnumerable()
-                              join DM in tmp.AsEnumerable() on M.MCEquationID equals DM.MCEquationID
+                              join DM in notDeleted.AsEnumerable() on M.MCEquationID equals DM.MCEquationID
                               where DM.SerialNumber == sn
                               select new { M, DM };
 
