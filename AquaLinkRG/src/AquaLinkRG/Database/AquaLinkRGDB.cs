@@ -76,7 +76,7 @@ namespace AquaLinkRG.Database
         /// </summary>
         public static string GetConnectionString(string filename, string password)
         {
-            var connString = new ConnectionStringBuilder
+            var builder = new ConnectionStringBuilder
                              {
                                  DataSource = filename,
                                  BufferMaxSize = 1024
@@ -84,11 +84,11 @@ namespace AquaLinkRG.Database
 
             if (!string.IsNullOrEmpty(password))
             {
-                connString.EncryptDatabase = true;
-                connString.Password = password;
+                builder.EncryptDatabase = true;
+                builder.Password = password;
             }
 
-            return connString.ConnectionString;
+            return builder.ConnectionString;
         }
         #endregion
 
