@@ -474,8 +474,7 @@ namespace AquaLinkRG.Database
         /// <returns>True if there is a conn</returns>
         public bool DeviceMCEquationContains(int modelID)
         {
-            bool result = DeviceMCEquation.Where(DM => DM.MCEquationID == modelID).Count() > 0;
-            return result;
+            return DeviceMCEquation.Where(DM => DM.MCEquationID == modelID).Count() > 0;
         }
 
         
@@ -495,8 +494,7 @@ namespace AquaLinkRG.Database
                             !string.IsNullOrEmpty(row.SerialNumber))
                 select row.SerialNumber;
 
-            List<string> results = distinctQuery.Distinct().ToList();
-            return results;
+            return distinctQuery.Distinct().ToList();
         }
         public AquaLinkRGDataSet.MeasurementDataTable Measurements
         {
@@ -690,8 +688,7 @@ namespace AquaLinkRG.Database
                             !string.IsNullOrEmpty(row.DeviceUserName))
                 select row.DeviceUserName;
 
-            List<string> results = distinctQuery.Distinct().ToList();
-            return results;
+            return distinctQuery.Distinct().ToList();
         }
 
 
@@ -704,8 +701,7 @@ namespace AquaLinkRG.Database
                             !string.IsNullOrEmpty(row.MCModelName))
                 select row.MCModelName;
 
-            List<string> results = distinctQuery.Distinct().ToList();
-            return results;
+            return distinctQuery.Distinct().ToList();
         }
 
 
