@@ -149,7 +149,9 @@ namespace AquaLinkRG.Tests
                 + "# AND Status <> 'won''t fix' AND Site = 'B'", expression);
             Assert.Equal(new[] { "beta" }, Select(expression));
             Assert.Equal(given, _Container.GetFilterList());
-            Assert.Equal(new[] { expression }, Pump());
+            // The timer may already tick inside the last click's message pump.
+            Pump();
+            Assert.Equal(expression, _Calls.Last());
 
             _Container.Reset();
             Assert.Equal(new[] { new[] { "Name", "contains", "" } }, _Container.GetFilterList());
